@@ -1,0 +1,211 @@
+#region using
+
+using System;
+using Evmenex.EtherCAT.Device;
+using Evmenex.EtherCAT.Models;
+
+#endregion
+
+namespace Evmenex.EtherCAT.ViewModels
+{
+    public class EtherCATGmdAutoTuningClient : ParameterClientBase, IAutoTuningBase
+    {
+        #region Constructors
+
+        /// <summary>
+        /// 默认构造函数
+        /// </summary>
+        /// <param name="device"></param>
+        /// <param name="axis"></param>
+        public EtherCATGmdAutoTuningClient(EtherCATDevice device, int axis)
+        {
+            Device = device;
+            Axis = axis;
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        public void Backup()
+        {
+        }
+
+        /// <summary>
+        /// Only bit 15 of 8225/14 is set. The other bits are kept.
+        /// </summary>
+        public void Restore()
+        {
+            var value = Read(8225, 14);
+            value = value.SetBit(15, true);
+            Write(8225, 14, value);
+        }
+
+        public AutoTuningMode GetMode()
+        {
+            var value = default(AutoTuningMode);
+            var bits = Read(8225, 13).GetBit(8, 2);
+            value.ResponseMode = (AutoTuningResponseMode) (bits & 0x0F);
+            value.PositionMode = (AutoTuningPositionMode) (bits & 0xF0);
+            value.Unit = (AutoTuningUnit) Read(9504, 0x00);
+            value.Range = Read(8208, 20);
+            return value;
+        }
+
+        public AutoTuningProgress GetTuningProgress()
+        {
+            return new AutoTuningProgress
+            {
+                Progress = Read(8225, 15),
+                Error = Read(8225, 16)
+            };
+        }
+
+        public AutoTuningResult GetTuningResult()
+        {
+            return new AutoTuningResult
+            {
+                InPlaceCount = Read(8225, 33),
+                InPlaceTime = Read(8225, 34),
+                Overshoot = Read(8225, 35),
+                ShakeCount = Read(8225, 36),
+                MaxCurrent = Read(8225, 37),
+                MaxVelocity = Read(8225, 38)
+            };
+        }
+
+        public void Save()
+        {
+            this.Device.SaveParameter();
+        }
+
+        /// <summary>
+        /// Each response mode replaces the word read from 8225/13 with a fixed value. If no case
+        /// matches, the read word is kept, and the position-mode bits are ORed into it.
+        /// </summary>
+        public void SetMode(AutoTuningMode mode)
+        {
+            var runMode = Read(8225, 13);
+            switch (mode.ResponseMode)
+            {
+                case AutoTuningResponseMode.High:
+                    runMode = 0x02;
+                    break;
+                case AutoTuningResponseMode.Middle:
+                    runMode = 0x00;
+                    break;
+                case AutoTuningResponseMode.Low:
+                    runMode = 0x01;
+                    break;
+            }
+
+            switch (mode.PositionMode)
+            {
+                case AutoTuningPositionMode.Position:
+                    runMode |= 0x00;
+                    break;
+                case AutoTuningPositionMode.Trace:
+                    runMode |= 0x10;
+                    break;
+            }
+
+            Write(8225, 13, runMode);
+            runMode = (int) mode.Unit;
+            Write(8192, 0x34, runMode);
+            runMode = mode.Range;
+            Write(8208, 20, runMode);
+        }
+
+        public void SetRuningSetup(AutoTuningRuningSetup setup)
+        {
+            Write(8225, 4, setup.PresetRate);
+            // Start and End are scaled to drive units and truncated to int. With a factor of 1000,
+            // a Start of 1.2345 is written as 1234 and reads back as 1.234.
+            Write(8225, 18, (int) (setup.Start * _positionFactor));
+            Write(8225, 19, (int) (setup.End * _positionFactor));
+            Write(8225, 17, setup.VelocityLimit);
+            var value = Read(8225, 13);
+            // Writes the 2-bit run-mode field at bit 8. The rest of word 13 is kept, including bit
+            // 10 set next.
+            value = value.SetBit(8, 2, setup.RunMode);
+            value = value.SetBit(10, setup.CanBlockTuningFail);
+            Write(8225, 13, value);
+        }
+
+        public AutoTuningRuningSetup GetRuningSetup()
+        {
+            // RunMode holds the whole word 13. CanBlockTuningFail comes from bit 10 of that same
+            // word.
+            return new AutoTuningRuningSetup
+            {
+                RunMode = Read(8225, 13),
+                CurrentPosition = GetCurrentPosition(),
+                Start = Read(8225, 18) / _positionFactor,
+                End = Read(8225, 19) / _positionFactor,
+                TortuialVelocity=Read(8263,26),
+                TortuialAcceleration=Read(8263,30),
+                PresetRate = Read(8225, 4),
+                VelocityLimit = Read(8225, 17),
+                CanBlockTuningFail = Read(8225, 13).GetBit(10)
+            };
+        }
+
+        /// <summary>
+        /// 获取当前位置
+        /// </summary>
+        public double GetCurrentPosition()
+        {
+            return Read(8197, 2) / _positionFactor;
+        }
+        public void SetTortuialConfig( int velocity, int acceleration)
+        {
+            Write(8263, 26, velocity);
+            Write(8263, 30, acceleration);
+        }
+
+        public void StartTuning()
+        {
+            // Read-modify-write changes only bit 0 of 8225/14 and keeps the other bits.
+            var value = Read(8225, 14);
+            value = value.SetBit(0, true);
+            Write(8225, 14, value);
+        }
+
+        /// <summary>
+        /// Bit 0 of 8225/14 is cleared before the value is written to the motion command word, so
+        /// tuning is stopped first.
+        /// </summary>
+        public void StopTuning()
+        {
+            var value = Read(8225, 14);
+            value = value.SetBit(0, false);
+            Write(8225, 14, value);
+            Write(8225, 27,23130);
+        }
+
+        /// <summary>
+        /// Motion commands, CW, CCW and StopTuning all write word 8225/27, so the last write wins.
+        /// </summary>
+        public void EnableMotion(bool stat)
+        {
+            Write(8225, 27, stat ? 0x1A1A : 0x0000);
+
+        }
+
+        public void CW()
+        {
+            Write(8225, 27,10794);
+        }
+
+        public void CCW()
+        {
+            Write(8225, 27, 19018);
+        }
+
+        public void EStop()
+        {
+            EnableMotion(false);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Windows;
+using System.ComponentModel;
+
+using Evmenex.EtherCAT.ViewModels;
+
+namespace Evmenex.EtherCAT.Views
+{
+    /// <summary>
+    /// OpeartionProgressView.xaml 的交互逻辑
+    /// </summary>
+    public partial class OpeartionProgressView : Window
+    {
+        private readonly OperationProgressViewModel viewModel;
+
+        public OpeartionProgressView()
+        {
+            InitializeComponent();
+        }
+
+        public OpeartionProgressView(OperationProgressViewModel viewModel)
+        {
+            if (viewModel == null)
+                throw new ArgumentNullException("viewModel");
+
+            InitializeComponent();
+
+            this.viewModel = viewModel;
+            this.DataContext = viewModel;
+        }
+
+        private void OnClosing(object sender, CancelEventArgs e)
+        {
+            // Progress below 1.05 counts as unfinished. Closing then issues cancel when allowed,
+            // and the window still closes because e.Cancel is never set.
+            if (viewModel.Progress < 1.05 && viewModel.IsCancelEnable)
+                viewModel.CancelCommand.Execute(null);
+        }
+    }
+}
