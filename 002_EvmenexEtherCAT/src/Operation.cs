@@ -216,7 +216,7 @@ namespace Evmenex.EtherCAT
                                                     Trace.TraceError($"{nameof(RunStateLoop)}: {e.Message}");
                                                 }
                                             },
-                                                UIntPtr.Zero, (uint)(TimeSetEventFlags.Continous | TimeSetEventFlags.Callback));
+                                                UIntPtr.Zero, (uint)(fuEvent.TIME_PERIODIC | fuEvent.TIME_CALLBACK_FUNCTION));
 
             return timer;
         }

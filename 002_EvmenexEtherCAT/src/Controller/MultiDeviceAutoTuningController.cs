@@ -45,7 +45,7 @@ namespace Evmenex.EtherCAT.Controller {
 
       int number = node.Number;
       // A Drive node always maps to axis 0; other node types use their own Axis.
-      int axis = node.Type != DeviceNodeType.Drive ? node.Axis : 0;
+      int axis = node.Type != DeviceType.Driver ? node.Axis : 0;
       var device = dtController.GetDevice(number);
       // A number with no device leaves the current tuning view unchanged.
       if (device == null)

@@ -468,7 +468,7 @@ namespace Evmenex.EtherCAT.Controller
 
             foreach (KeyValuePair<uint, byte[]> pair in sd.DataDictionary)
             {
-                Return ret = Model.UploadObjectEx(si.ObjectDictionary[pair.Key], CurrentSlaveNumber, pair.Value);
+                SdoResponse ret = Model.UploadObjectEx(si.ObjectDictionary[pair.Key], CurrentSlaveNumber, pair.Value);
                 if (ret.IsWin32Error)
                 {
                     return;

@@ -104,7 +104,7 @@ namespace Evmenex.EtherCAT.Models
         /// 通知属性改变.
         /// </summary>
         /// <param name="propertyName">属性名称.</param>
-        public virtual void OnPropertyChanged(string propertyName)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
             if (PropertyChanged != null)
             {

@@ -34,7 +34,7 @@ namespace Evmenex.EtherCAT.ViewModels
 
             // EtherCAT devices get EtherCATAutoTuningClient. Every other protocol gets the Gmd
             // client.
-            if(device.Info.AppProtocol == ApplicationProtocol.EtherCAT)
+            if(device.Info.AppProtocol == Models.AppProtocol.Rs232)
             {
                 return new EtherCATAutoTuningClient(device, axis);
             }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace Evmenex.EtherCAT.ViewModels
 {
@@ -509,6 +510,11 @@ namespace Evmenex.EtherCAT.ViewModels
         public virtual void UpdateSlaveObjects(int slaveNumber, SlaveVersion version){ }
 
         public virtual void UpdateSlaveObjects(int slaveNumber, int filterIndex, int filterCount, int filterSubIndex, int filterSubCount) { }
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+        }
 
         [DebuggerNonUserCode]
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

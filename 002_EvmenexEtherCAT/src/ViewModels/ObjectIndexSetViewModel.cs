@@ -17,7 +17,7 @@ namespace Evmenex.EtherCAT.ViewModels
         /// <summary>
         /// 集合类型的对象字典
         /// </summary>
-        [DependsOn("Index"), DependsOn("Name"), DependsOn("TypeName"), DependsOn("MaxValue"), DependsOn("MinValue"), DependsOn("DefaultValue"), DependsOn("SDODetails")]
+        [DependsOn("Index", "Name", "TypeName", "MaxValue", "MinValue", "DefaultValue", "SDODetails")]
         public ObservableCollection<ObjectIndexViewModel> IndexCollection { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 
 namespace Evmenex.EtherCAT.ViewModels
@@ -8,8 +9,18 @@ namespace Evmenex.EtherCAT.ViewModels
     /// 对象索引类别ViewModel
     /// </summary>
     [PropertyChanged.AddINotifyPropertyChangedInterface]
-    public class ObjectIndexViewModel
+    public class ObjectIndexViewModel : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// 通知属性改变，织入的属性和子类共用
+        /// </summary>
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         /// <summary>
         /// 初始化 <see cref="ObjectIndexViewModel" /> 类的新实例
         /// </summary>

@@ -192,6 +192,23 @@ namespace Evmenex.EtherCAT.Views
         }
 
         /// <summary>
+        /// 打开文档；文档没有模态形式，与 Open 相同
+        /// </summary>
+        public void OpenModal(string id, string title, Controller.IViewModelController controller)
+        {
+            Open(id, title, controller);
+        }
+
+        /// <summary>
+        /// 关闭文档
+        /// </summary>
+        /// <param name="id">文档ID</param>
+        public void Close(string id)
+        {
+            GetDocument(id)?.Close();
+        }
+
+        /// <summary>
         /// 获取文档
         /// </summary>
         public LayoutDocument GetDocument(string id)
