@@ -732,7 +732,7 @@ namespace Evmenex.EtherCAT
                         group.Type = groupType.InnerText;
                     }
 
-                    var groupName = doc.DocumentElement.SelectSingleNode("/EtherCATInfo/Descriptions/Groups/Group/Type");
+                    var groupName = doc.DocumentElement.SelectSingleNode("/EtherCATInfo/Descriptions/Groups/Group/Name");
 
                     if (groupName != null)
                     {

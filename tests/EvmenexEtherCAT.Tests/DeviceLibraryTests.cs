@@ -16,6 +16,8 @@ namespace EvmenexEtherCAT.Tests
             Assert.True(manager.ContainProductCode(0x0201));
             var info = manager.GetInfo(0x0201, new SlaveVersion(2, 4, 3));
             Assert.Equal("EtherCAT 伺服驱动器 ES1", info.Name);
+            Assert.Equal("Servo", info.Group.Type);
+            Assert.Equal("伺服驱动器", info.Group.Name);
             Assert.Equal(AppProtocol.Rs232, info.AppProtocol);
             Assert.Equal(244, info.FOEFrameLength);
             var controlword = info.ObjectDictionary[Operation.CreateIndex(0x6040, 0)];

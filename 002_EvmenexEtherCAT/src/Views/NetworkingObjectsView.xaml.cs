@@ -170,7 +170,7 @@ namespace Evmenex.EtherCAT.Views
             // when the event returns.
             ViewDispatcher.Invoke(new Action(() =>
             {
-                // HACK: 检查slave是否已被移除，从e开始才是掉线的所有Slave
+                // 从e开始检查，列出其中掉线的Slave
 
                 var devs = new List<SlaveViewModel>();
 
@@ -181,7 +181,7 @@ namespace Evmenex.EtherCAT.Views
                 // count = 5, indices 2 to 4 are visited.
                 for (int i = e; i <= count; i++)
                 {
-                    if (!SlaveStatusManager.Default.IsSlaveOnline(e))
+                    if (!SlaveStatusManager.Default.IsSlaveOnline(i))
                     {
                         devs.Add(viewModel.ConnectVM.Slaves[i - 1]);
                     }

@@ -27,6 +27,23 @@ namespace Evmenex.EtherCAT.Views
 
             this.viewModel = viewModel;
             this.DataContext = viewModel;
+
+            // The window closes itself once the work reports CloseThreshold, also when that
+            // happened before the window was shown.
+            ((INotifyPropertyChanged)viewModel).PropertyChanged += OnViewModelPropertyChanged;
+            this.Loaded += (s, e) => Dispatcher.BeginInvoke(new Action(CloseIfFinished));
+        }
+
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(OperationProgressViewModel.Progress))
+                Dispatcher.BeginInvoke(new Action(CloseIfFinished));
+        }
+
+        private void CloseIfFinished()
+        {
+            if (IsLoaded && viewModel.Progress >= OperationProgressViewModel.CloseThreshold)
+                Close();
         }
 
         private void OnClosing(object sender, CancelEventArgs e)

@@ -1,0 +1,591 @@
+/*
+ * Stand-in for ecat_master_driver.dll, the EtherCAT master library that the program calls through
+ * Interop/ECATMST.cs. It simulates a plain bus of servo drives that match the program's
+ * ESI/EtherCATServo.xml: a network adapter list, slave enumeration, AL states, a store of SDO
+ * objects per slave and process data. It exports only the functions the program calls, plus
+ * standin_* functions through which tests set up other buses and faults; the program never calls
+ * those.
+ *
+ * Built by gcc in the test build (tests/EvmenexEtherCAT.Tests) as ecat_master_driver.dll.so.
+ */
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <string.h>
+
+#define MAX_SLAVES 16
+#define MAX_OBJECTS 192
+
+/* AL states */
+#define STATE_INIT 1
+#define STATE_PRE_OP 2
+#define STATE_BOOT 3
+#define STATE_SAFE_OP 4
+#define STATE_OP 8
+
+/* SDO abort codes (CiA 301) */
+#define ABORT_TIMEOUT 0x05040000
+#define ABORT_READ_ONLY 0x06010002
+#define ABORT_NO_OBJECT 0x06020000
+#define ABORT_LENGTH_HIGH 0x06070012
+#define ABORT_LENGTH_LOW 0x06070013
+#define ABORT_NO_SUBINDEX 0x06090011
+#define ABORT_CANNOT_STORE 0x08000020
+
+#define VENDOR_ID 0x4321
+
+typedef struct { int wkc; int abort_code; } Ret;
+
+#pragma pack(push, 1)
+typedef struct
+{
+    uint16_t statusword;
+    int32_t actual_position;
+    int32_t actual_velocity;
+    int16_t actual_torque;
+    int8_t modes_of_oper_disp;
+    uint32_t digital_inputs;
+} PdoInput;
+
+typedef struct
+{
+    uint16_t controlword;
+    int32_t target_position;
+    int32_t target_velocity;
+    int16_t target_torque;
+    int8_t modes_of_oper;
+} PdoOutput;
+#pragma pack(pop)
+
+/* One object of the dictionary: index, sub-index, size in bytes, read-only flag, default value. */
+typedef struct { uint16_t index; uint8_t sub; uint8_t size; uint8_t ro; long long def; } ObjectDef;
+
+/* The object groups below follow ESI/EtherCATServo.xml. */
+static const ObjectDef commonObjects[] = {
+    {0x1000, 0, 4, 1, 131474}, {0x1010, 0, 1, 1, 1}, {0x1010, 1, 4, 0, 0}, {0x1011, 0, 1, 1, 1},
+    {0x1011, 1, 4, 0, 0}, {0x1018, 0, 1, 1, 4}, {0x1018, 1, 4, 1, 17185}, {0x1018, 2, 4, 1, 0},
+    {0x1018, 3, 4, 1, 1}, {0x1018, 4, 4, 1, 0},
+    {0, 0, 0, 0, 0}
+};
+
+static const ObjectDef rs232UnitObjects[] = {
+    {0x2004, 0, 4, 0, 100}, {0x2256, 0, 4, 0, 0}, {0x2257, 0, 4, 0, 0}, {0x2258, 0, 4, 1, 0},
+    {0x2259, 0, 4, 1, 0}, {0x2260, 0, 4, 0, 3000}, {0x2261, 0, 4, 0, 0}, {0x2262, 0, 4, 0, 0},
+    {0x2263, 0, 4, 0, 0}, {0x2431, 0, 4, 0, 10}, {0x2520, 0, 4, 0, 0}, {0x2604, 0, 4, 0, 100},
+    {0x2625, 0, 4, 0, 100}, {0x3100, 0, 1, 1, 3}, {0x3100, 1, 4, 1, 2}, {0x3100, 2, 4, 1, 4},
+    {0x3100, 3, 4, 1, 3}, {0x5501, 0, 1, 1, 22}, {0x5501, 16, 4, 1, 0}, {0x5501, 17, 4, 1, 0},
+    {0x5501, 18, 4, 1, 0}, {0x5501, 19, 4, 1, 0}, {0x5501, 20, 4, 1, 0}, {0x5501, 21, 4, 1, 0},
+    {0x5501, 22, 4, 1, 0},
+    {0, 0, 0, 0, 0}
+};
+
+static const ObjectDef rs232AxisObjects[] = {
+    {0x2539, 0, 2, 0, 100}, {0x2661, 0, 2, 0, 2}, {0x5012, 0, 1, 1, 4}, {0x5012, 1, 2, 0, 0},
+    {0x5012, 2, 2, 0, 0}, {0x5012, 3, 2, 0, 0}, {0x5012, 4, 2, 0, 0},
+    {0, 0, 0, 0, 0}
+};
+
+static const ObjectDef gmdUnitObjects[] = {
+    {0x2000, 0, 1, 1, 52}, {0x2000, 52, 4, 0, 0}, {0x2005, 0, 1, 1, 2}, {0x2005, 2, 4, 1, 0},
+    {0x2010, 0, 1, 1, 20}, {0x2010, 20, 4, 0, 10}, {0x2021, 0, 1, 1, 38},
+    {0x2021, 4, 4, 0, 100}, {0x2021, 13, 4, 0, 0}, {0x2021, 14, 4, 0, 0}, {0x2021, 15, 4, 1, 0},
+    {0x2021, 16, 4, 1, 0}, {0x2021, 17, 4, 0, 3000}, {0x2021, 18, 4, 0, 0},
+    {0x2021, 19, 4, 0, 0}, {0x2021, 27, 4, 0, 0}, {0x2021, 33, 4, 1, 0}, {0x2021, 34, 4, 1, 0},
+    {0x2021, 35, 4, 1, 0}, {0x2021, 36, 4, 1, 0}, {0x2021, 37, 4, 1, 0}, {0x2021, 38, 4, 1, 0},
+    {0x2030, 0, 1, 1, 16}, {0x2030, 10, 2, 0, 100}, {0x2030, 16, 2, 0, 0},
+    {0x2047, 0, 1, 1, 30}, {0x2047, 26, 4, 0, 100}, {0x2047, 30, 4, 0, 100},
+    {0x20A2, 0, 1, 1, 4}, {0x20A2, 1, 4, 1, 1}, {0x20A2, 4, 4, 1, 1}, {0x2520, 0, 4, 0, 0},
+    {0, 0, 0, 0, 0}
+};
+
+static const ObjectDef cia402Objects[] = {
+    {0x6040, 0, 2, 0, 0}, {0x6041, 0, 2, 1, 592}, {0x6060, 0, 1, 0, 1}, {0x6061, 0, 1, 1, 1},
+    {0x6062, 0, 4, 1, 0}, {0x6064, 0, 4, 1, 0}, {0x6065, 0, 4, 0, 100000},
+    {0x6066, 0, 2, 0, 100}, {0x6067, 0, 4, 0, 10}, {0x6068, 0, 2, 0, 10}, {0x606B, 0, 4, 1, 0},
+    {0x606C, 0, 4, 1, 0}, {0x6071, 0, 2, 0, 0}, {0x6072, 0, 2, 0, 3000},
+    {0x6073, 0, 2, 0, 3000}, {0x6074, 0, 2, 1, 0}, {0x6077, 0, 2, 1, 0}, {0x607A, 0, 4, 0, 0},
+    {0x607C, 0, 4, 0, 0}, {0x607D, 0, 1, 1, 2}, {0x607D, 1, 4, 0, -2147483648},
+    {0x607D, 2, 4, 0, 2147483647}, {0x607E, 0, 1, 0, 0}, {0x607F, 0, 4, 0, 1000000},
+    {0x6080, 0, 4, 0, 3000}, {0x6081, 0, 4, 0, 100000}, {0x6082, 0, 4, 0, 0},
+    {0x6083, 0, 4, 0, 1000000}, {0x6084, 0, 4, 0, 1000000}, {0x6085, 0, 4, 0, 2000000},
+    {0x6087, 0, 4, 0, 1000}, {0x6098, 0, 1, 0, 1}, {0x6099, 0, 1, 1, 2},
+    {0x6099, 1, 4, 0, 50000}, {0x6099, 2, 4, 0, 5000}, {0x609A, 0, 4, 0, 1000000},
+    {0x60C5, 0, 4, 0, 10000000}, {0x60C6, 0, 4, 0, 10000000}, {0x60F4, 0, 4, 1, 0},
+    {0x60FD, 0, 4, 1, 0}, {0x60FF, 0, 4, 0, 0}, {0x6502, 0, 4, 1, 45},
+    {0, 0, 0, 0, 0}
+};
+
+typedef struct
+{
+    uint32_t productCode;
+    const char *name;
+    int axes;
+    int gmd;
+} Product;
+
+static const Product products[] =
+{
+    { 0x0201, "ES1", 1, 0 },
+    { 0x0203, "ES2", 2, 0 },
+    { 0x0401, "EG1", 1, 1 },
+};
+
+typedef struct
+{
+    uint16_t index;
+    uint8_t sub;
+    uint8_t size;
+    uint8_t ro;
+    uint8_t value[4];
+} Entry;
+
+typedef struct
+{
+    uint32_t productCode;
+    char name[32];
+    int axes;
+    int gmd;
+    int online;
+    int state;
+    int count;
+    Entry entries[MAX_OBJECTS];
+} Slave;
+
+static pthread_mutex_t busLock = PTHREAD_MUTEX_INITIALIZER;
+static Slave slaves[MAX_SLAVES];
+static int slaveCount = -1;
+static int isOpen;
+static long cycles;
+
+static void setValue(Entry *e, long long value)
+{
+    for (int i = 0; i < 4; i++)
+        e->value[i] = i < e->size ? (uint8_t)(value >> (8 * i)) : 0;
+}
+
+static long long getValue(const Entry *e)
+{
+    uint32_t raw = 0;
+    for (int i = 0; i < e->size; i++)
+        raw |= (uint32_t)e->value[i] << (8 * i);
+    return raw;
+}
+
+static long long getSigned(const Entry *e)
+{
+    long long raw = getValue(e);
+    long long sign = 1LL << (8 * e->size - 1);
+    return (raw ^ sign) - sign;
+}
+
+static void addObjects(Slave *s, const ObjectDef *defs, int offset)
+{
+    for (; defs->size != 0 && s->count < MAX_OBJECTS; defs++)
+    {
+        Entry *e = &s->entries[s->count++];
+        e->index = (uint16_t)(defs->index + offset);
+        e->sub = defs->sub;
+        e->size = defs->size;
+        e->ro = defs->ro;
+        setValue(e, defs->def);
+    }
+}
+
+static Entry *findEntry(Slave *s, int index, int sub, int *abortCode)
+{
+    int indexFound = 0;
+    for (int i = 0; i < s->count; i++)
+    {
+        if (s->entries[i].index == index)
+        {
+            indexFound = 1;
+            if (s->entries[i].sub == sub)
+                return &s->entries[i];
+        }
+    }
+    *abortCode = indexFound ? ABORT_NO_SUBINDEX : ABORT_NO_OBJECT;
+    return NULL;
+}
+
+static Entry *entry(Slave *s, int index, int sub)
+{
+    int abortCode;
+    return findEntry(s, index, sub, &abortCode);
+}
+
+/* Sets up slave n (0-based) as a drive with the given product code; unknown codes get only the
+ * communication objects. */
+static void setupSlave(int n, uint32_t productCode)
+{
+    Slave *s = &slaves[n];
+    memset(s, 0, sizeof(*s));
+    s->productCode = productCode;
+    s->axes = 1;
+    snprintf(s->name, sizeof(s->name), "SLAVE%d", n + 1);
+    for (size_t p = 0; p < sizeof(products) / sizeof(products[0]); p++)
+    {
+        if (products[p].productCode == productCode)
+        {
+            snprintf(s->name, sizeof(s->name), "%s", products[p].name);
+            s->axes = products[p].axes;
+            s->gmd = products[p].gmd;
+        }
+    }
+    s->online = 1;
+    addObjects(s, commonObjects, 0);
+    setValue(entry(s, 0x1018, 2), productCode);
+    if (productCode == 0x0201 || productCode == 0x0203)
+    {
+        addObjects(s, rs232UnitObjects, 0);
+        for (int a = 0; a < s->axes; a++)
+            addObjects(s, rs232AxisObjects, 0x800 * a);
+    }
+    else if (productCode == 0x0401)
+    {
+        addObjects(s, gmdUnitObjects, 0);
+    }
+    if (productCode == 0x0201 || productCode == 0x0203 || productCode == 0x0401)
+    {
+        for (int a = 0; a < s->axes; a++)
+            addObjects(s, cia402Objects, 0x800 * a);
+    }
+}
+
+static void configureBus(int count, const uint32_t *productCodes)
+{
+    isOpen = 0;
+    slaveCount = count < MAX_SLAVES ? count : MAX_SLAVES;
+    for (int n = 0; n < slaveCount; n++)
+        setupSlave(n, productCodes[n]);
+}
+
+/* The bus the program finds unless a test sets up another: a single-axis and a two-axis drive. */
+static void ensureBus(void)
+{
+    if (slaveCount < 0)
+    {
+        const uint32_t codes[] = { 0x0201, 0x0203 };
+        configureBus(2, codes);
+    }
+}
+
+/* Slave by 1-based number, or NULL when it is not on an open bus. */
+static Slave *reachable(int number)
+{
+    ensureBus();
+    if (!isOpen || number < 1 || number > slaveCount || !slaves[number - 1].online)
+        return NULL;
+    return &slaves[number - 1];
+}
+
+/* ---- adapters, connection, slave information, AL states ---- */
+
+void GetNetworkAdapter(char *buf)
+{
+    strcpy(buf, "sim0 (simulated EtherCAT bus)*sim1 (no slaves)*");
+}
+
+uint16_t ec_connect_extern(int slave, int adapter, char *buf)
+{
+    (void)slave;
+    pthread_mutex_lock(&busLock);
+    ensureBus();
+    int found = 0;
+    buf[0] = '\0';
+    if (adapter == 0)
+    {
+        isOpen = 1;
+        /* A line topology: enumeration stops at the first slave that is off the bus. */
+        for (; found < slaveCount && slaves[found].online; found++)
+        {
+            slaves[found].state = STATE_INIT;
+            strcat(buf, slaves[found].name);
+            strcat(buf, "*");
+        }
+    }
+    pthread_mutex_unlock(&busLock);
+    return (uint16_t)found;
+}
+
+int ec_close_socket(void)
+{
+    pthread_mutex_lock(&busLock);
+    isOpen = 0;
+    pthread_mutex_unlock(&busLock);
+    return 1;
+}
+
+uint16_t ec_GetSlvInfo(int number, int param, uint8_t *buf)
+{
+    pthread_mutex_lock(&busLock);
+    Slave *s = reachable(number);
+    uint32_t value = 0;
+    memset(buf, 0, 50);
+    if (s != NULL)
+    {
+        switch (param)
+        {
+        case 0: /* Name */
+            snprintf((char *)buf, 50, "%s", s->name);
+            break;
+        case 4: /* State */
+            value = (uint32_t)s->state;
+            break;
+        case 7: /* ManufacturerId */
+            value = VENDOR_ID;
+            break;
+        case 8: /* TypeId */
+            value = s->productCode;
+            break;
+        }
+        if (param != 0)
+            memcpy(buf, &value, sizeof(value));
+    }
+    pthread_mutex_unlock(&busLock);
+    return s != NULL;
+}
+
+int ec_slaves_state(void)
+{
+    pthread_mutex_lock(&busLock);
+    int online = 0;
+    for (int n = 1; n <= slaveCount; n++)
+        online += reachable(n) != NULL;
+    pthread_mutex_unlock(&busLock);
+    return online;
+}
+
+/* One AL state transition as the EtherCAT state machine allows it: Init from anywhere, then one
+ * step up or any step down; Boot only from Init. Returns the state reached. */
+static int requestState(Slave *s, int req)
+{
+    int cur = s->state;
+    int allowed =
+        req == STATE_INIT ||
+        (req == STATE_PRE_OP && cur != STATE_BOOT) ||
+        (req == STATE_SAFE_OP && (cur == STATE_PRE_OP || cur == STATE_SAFE_OP || cur == STATE_OP)) ||
+        (req == STATE_OP && (cur == STATE_SAFE_OP || cur == STATE_OP)) ||
+        (req == STATE_BOOT && (cur == STATE_INIT || cur == STATE_BOOT));
+    if (allowed)
+        s->state = req;
+    return s->state;
+}
+
+int ec_sm_request_state_extern(int number, int req)
+{
+    pthread_mutex_lock(&busLock);
+    int reached = 0;
+    if (number == 0)
+    {
+        reached = req;
+        for (int n = 1; n <= slaveCount; n++)
+        {
+            Slave *s = reachable(n);
+            if (s != NULL && requestState(s, req) != req)
+                reached = s->state;
+        }
+    }
+    else
+    {
+        Slave *s = reachable(number);
+        if (s != NULL)
+            reached = requestState(s, req);
+    }
+    pthread_mutex_unlock(&busLock);
+    return reached;
+}
+
+int ec_sm_request_state_boot_extern(int number)
+{
+    return ec_sm_request_state_extern(number, STATE_BOOT);
+}
+
+/* ---- SDO ---- */
+
+/* Rs232 drives take the signatures "save"/"load", Gmd drives the reversed ones. */
+static uint32_t signature(const Slave *s, int index)
+{
+    if (index == 0x1010)
+        return s->gmd ? 0x73617665 : 0x65766173;
+    return s->gmd ? 0x6C6F6164 : 0x64616F6C;
+}
+
+/* A restore sets every writable object back to its default. */
+static void restoreDefaults(Slave *s)
+{
+    Slave fresh;
+    memcpy(&fresh, s, sizeof(fresh));
+    setupSlave((int)(s - slaves), s->productCode);
+    for (int i = 0; i < s->count; i++)
+        if (s->entries[i].ro)
+            memcpy(&s->entries[i], &fresh.entries[i], sizeof(Entry));
+    s->online = fresh.online;
+    s->state = fresh.state;
+}
+
+Ret ec_read_via_SDO_ex(int number, int index, int sub, int *size, uint8_t *buf)
+{
+    Ret ret = { 0, ABORT_TIMEOUT };
+    pthread_mutex_lock(&busLock);
+    Slave *s = reachable(number);
+    if (s != NULL)
+    {
+        Entry *e = findEntry(s, index, sub, &ret.abort_code);
+        if (e != NULL && *size < e->size)
+        {
+            ret.abort_code = ABORT_LENGTH_HIGH;
+        }
+        else if (e != NULL)
+        {
+            memcpy(buf, e->value, e->size);
+            *size = e->size;
+            ret.wkc = 1;
+            ret.abort_code = 0;
+        }
+    }
+    pthread_mutex_unlock(&busLock);
+    return ret;
+}
+
+Ret ec_write_via_SDO_ex(int number, int index, int sub, int size, const uint8_t *buf)
+{
+    Ret ret = { 0, ABORT_TIMEOUT };
+    pthread_mutex_lock(&busLock);
+    Slave *s = reachable(number);
+    Entry *e = s != NULL ? findEntry(s, index, sub, &ret.abort_code) : NULL;
+    if (e != NULL)
+    {
+        if (e->ro)
+            ret.abort_code = ABORT_READ_ONLY;
+        else if (size > e->size)
+            ret.abort_code = ABORT_LENGTH_HIGH;
+        else if (size < e->size)
+            ret.abort_code = ABORT_LENGTH_LOW;
+        else
+        {
+            Entry written = *e;
+            memcpy(written.value, buf, e->size);
+            if ((index == 0x1010 || index == 0x1011) && sub == 1)
+            {
+                /* A store or restore command: the object reads back 1 once it is done. */
+                if ((uint32_t)getValue(&written) != signature(s, index))
+                {
+                    ret.abort_code = ABORT_CANNOT_STORE;
+                    pthread_mutex_unlock(&busLock);
+                    return ret;
+                }
+                if (index == 0x1011)
+                    restoreDefaults(s);
+                e = entry(s, index, sub);
+                setValue(e, 1);
+            }
+            else
+            {
+                *e = written;
+            }
+            ret.wkc = 1;
+            ret.abort_code = 0;
+        }
+    }
+    pthread_mutex_unlock(&busLock);
+    return ret;
+}
+
+static long long readTyped(int number, uint16_t index, uint8_t sub, int isSigned)
+{
+    pthread_mutex_lock(&busLock);
+    long long value = 0;
+    Slave *s = reachable(number);
+    Entry *e = s != NULL ? entry(s, index, sub) : NULL;
+    if (e != NULL)
+        value = isSigned ? getSigned(e) : getValue(e);
+    pthread_mutex_unlock(&busLock);
+    return value;
+}
+
+int32_t SdoReadInt32(int number, uint16_t index, uint8_t sub)
+{
+    return (int32_t)readTyped(number, index, sub, 1);
+}
+
+uint32_t SdoReadUInt32(int number, uint16_t index, uint8_t sub)
+{
+    return (uint32_t)readTyped(number, index, sub, 0);
+}
+
+/* ---- process data ---- */
+
+int ec_send_processdata_extern(void)
+{
+    return 0;
+}
+
+int ec_receive_processdata_extern(void)
+{
+    pthread_mutex_lock(&busLock);
+    int wkc = 0;
+    for (int n = 1; n <= slaveCount; n++)
+        wkc += reachable(n) != NULL ? 3 : 0;
+    cycles++;
+    pthread_mutex_unlock(&busLock);
+    return wkc;
+}
+
+/* Takes the master's outputs for every axis of the slave into its objects and returns the
+ * drive's inputs. */
+void ec_copy_pdos(int number, PdoInput *in, const PdoOutput *out)
+{
+    pthread_mutex_lock(&busLock);
+    Slave *s = reachable(number);
+    if (s != NULL)
+    {
+        for (int a = 0; a < s->axes; a++)
+        {
+            int o = 0x800 * a;
+            setValue(entry(s, 0x6040 + o, 0), out[a].controlword);
+            setValue(entry(s, 0x607A + o, 0), out[a].target_position);
+            setValue(entry(s, 0x60FF + o, 0), out[a].target_velocity);
+            setValue(entry(s, 0x6071 + o, 0), out[a].target_torque);
+            setValue(entry(s, 0x6060 + o, 0), out[a].modes_of_oper);
+            in[a].statusword = (uint16_t)getValue(entry(s, 0x6041 + o, 0));
+            in[a].actual_position = (int32_t)getSigned(entry(s, 0x6064 + o, 0));
+            in[a].actual_velocity = (int32_t)getSigned(entry(s, 0x606C + o, 0));
+            in[a].actual_torque = (int16_t)getSigned(entry(s, 0x6077 + o, 0));
+            in[a].modes_of_oper_disp = (int8_t)getSigned(entry(s, 0x6061 + o, 0));
+            in[a].digital_inputs = (uint32_t)getValue(entry(s, 0x60FD + o, 0));
+        }
+    }
+    pthread_mutex_unlock(&busLock);
+}
+
+/* ---- set up by tests only ---- */
+
+/* Replaces the bus with count slaves of the given product codes, all on the bus, socket closed. */
+void standin_set_bus(int count, const uint32_t *productCodes)
+{
+    pthread_mutex_lock(&busLock);
+    configureBus(count, productCodes);
+    pthread_mutex_unlock(&busLock);
+}
+
+/* Takes slave number off the bus (online 0) or puts it back in Init (online 1). */
+void standin_set_online(int number, int online)
+{
+    pthread_mutex_lock(&busLock);
+    ensureBus();
+    if (number >= 1 && number <= slaveCount)
+    {
+        slaves[number - 1].online = online;
+        slaves[number - 1].state = STATE_INIT;
+    }
+    pthread_mutex_unlock(&busLock);
+}
+
+/* Number of process data cycles received so far. */
+long standin_process_data_cycles(void)
+{
+    pthread_mutex_lock(&busLock);
+    long count = cycles;
+    pthread_mutex_unlock(&busLock);
+    return count;
+}
