@@ -36,7 +36,7 @@ namespace Evmenex.EtherCAT.Client
             if (newer)return;
 
             // Finds the running copy by its exact main window title.
-            IntPtr hWnd = FindWindow(null, "EtherCAT调试软件");
+            IntPtr hWnd = FindWindow(null, "Node Master Studio");
             if (hWnd != IntPtr.Zero)
             {
                 // 9 restores the window if it is minimized.

@@ -10,6 +10,7 @@ namespace Evmenex.EtherCAT.Views
         public About()
         {
             InitializeComponent();
+            this.DataContext = typeof(About).Assembly.GetName();
         }
     }
 }

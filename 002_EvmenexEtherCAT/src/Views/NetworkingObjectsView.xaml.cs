@@ -551,7 +551,7 @@ namespace Evmenex.EtherCAT.Views
         {
             // The manual is resolved against the current directory and opened through its shell
             // file association.
-            Process.Start(Path.Combine(Environment.CurrentDirectory,"EtherCAT调试软件 用户手册.pdf"));
+            Process.Start(new ProcessStartInfo(Path.Combine(Environment.CurrentDirectory,"EtherCAT调试软件 用户手册.pdf")) { UseShellExecute = true });
         }
 
         #endregion
