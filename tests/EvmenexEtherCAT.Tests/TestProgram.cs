@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -60,6 +61,7 @@ namespace EvmenexEtherCAT.Tests
             program.Connect.RefreshNetwork();
             program.Connect.SelectedNetwork = program.Connect.Networks[0];
             program.Connect.Initialize(program.Connect.TryScanSlaveDevice(1));
+            WaitFor(() => program.Connect.Slaves.All(s => s.Online));
             return program;
         }
 

@@ -135,8 +135,8 @@ namespace Evmenex.EtherCAT.ViewModels
                 {
                     // An index above FFFF or a sub-index above FF throws OverflowException here,
                     // which the catch below reports.
-                    ushort index = ushort.Parse(this.Index, System.Globalization.NumberStyles.HexNumber);
-                    byte subindex = byte.Parse(this.SubIndex, System.Globalization.NumberStyles.HexNumber);
+                    ushort index = ushort.Parse(StripHexPrefix(this.Index), System.Globalization.NumberStyles.HexNumber);
+                    byte subindex = byte.Parse(StripHexPrefix(this.SubIndex), System.Globalization.NumberStyles.HexNumber);
 
                     // Zeroed first so bytes the drive does not return read as zero. A one-byte
                     // object read as UINT32 is therefore zero-extended.
@@ -229,8 +229,8 @@ namespace Evmenex.EtherCAT.ViewModels
                 // only when the format check passes.
                 if (this.ValidateHexValue() && this.RefreshBuffer(this.DataType))
                 {
-                    ushort index = ushort.Parse(this.Index, System.Globalization.NumberStyles.HexNumber);
-                    byte subindex = byte.Parse(this.SubIndex, System.Globalization.NumberStyles.HexNumber);
+                    ushort index = ushort.Parse(StripHexPrefix(this.Index), System.Globalization.NumberStyles.HexNumber);
+                    byte subindex = byte.Parse(StripHexPrefix(this.SubIndex), System.Globalization.NumberStyles.HexNumber);
 
                     // Byte width per type code: 1 for codes 0 and 1, 2 for codes 2 and 3, 4 for
                     // codes 4 and 5. These widths must agree with the bytes RefreshBuffer fills.
@@ -330,6 +330,15 @@ namespace Evmenex.EtherCAT.ViewModels
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// HexNumber does not accept the 0x prefix that ValidateIndex allows, so it is stripped
+        /// before parsing.
+        /// </summary>
+        private static string StripHexPrefix(string text)
+        {
+            return text.StartsWith("0x") || text.StartsWith("0X") ? text.Substring(2) : text;
         }
 
         /// <summary>

@@ -534,6 +534,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     if (!Operation.Compare(newBuff, buf))
                     {
                         message = $"回读参数值({Model.GetValueString(item, buf, item.NumberStyle)})与下发参数值({Model.GetValueString(item, newBuff, item.NumberStyle)})不一致";
+                        downloadVM.UpdateStatus(number, item.Index, item.SubIndex, message);
                     }
                     oi.IsModified = false;
                 }
@@ -594,9 +595,8 @@ namespace Evmenex.EtherCAT.ViewModels
             // dataMap is exported as it stands.
             if (!ExistOfflineSelectedSlave() && Operation.ShowQuestion("EtherCAT调试软件", "导出前上传所有参数驱动器？\n注：通信对象不会导出"))
             {
-                // Selects every slave, so the numbers collected below cover them all.
-                IsAllSelected = true;
-                var numbers = SlaveNavigation.Where(dev => dev.IsSelected).Select(dev => dev.Item.Number).ToArray();
+                // Every slave in the tree is uploaded, whichever node is selected.
+                var numbers = SlaveNavigation.Select(dev => dev.Item.Number).ToArray();
                 OperationProgressViewModel progressVM = new OperationProgressViewModel();
                 progressVM.Title = "上传参数";
                 ObjectStatusViewModel statusVM = new ObjectStatusViewModel();

@@ -17,5 +17,13 @@ namespace Evmenex.EtherCAT.Views
             InitializeComponent();
             this.DataContext = viewModel;
         }
+
+        /// <summary>
+        /// 导入：只在版本不同时允许
+        /// </summary>
+        private void Import_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
     }
 }
