@@ -2,7 +2,8 @@
  * Stand-in for ecat_master_driver.dll, the EtherCAT master library that the program calls through
  * Interop/ECATMST.cs. It simulates a plain bus of servo drives that match the program's
  * ESI/EtherCATServo.xml: a network adapter list, slave enumeration, AL states, a store of SDO
- * objects per slave and process data. It exports only the functions the program calls, plus
+ * objects per slave, process data and a CiA 402 drive model per axis. It exports only the
+ * functions the program calls, plus
  * standin_* functions through which tests set up other buses and faults; the program never calls
  * those.
  *
@@ -10,6 +11,7 @@
  */
 #include <pthread.h>
 #include <stdint.h>
+#include <math.h>
 #include <stdio.h>
 #include <string.h>
 
@@ -33,6 +35,10 @@
 #define ABORT_CANNOT_STORE 0x08000020
 
 #define VENDOR_ID 0x4321
+#define MAX_AXES 2
+
+/* Seconds of drive time per process data exchange (the program's 20 ms refresh). */
+#define CYCLE 0.02
 
 typedef struct { int wkc; int abort_code; } Ret;
 
@@ -139,6 +145,22 @@ typedef struct
     uint8_t value[4];
 } Entry;
 
+/* CiA 402 power states */
+enum { SWITCH_ON_DISABLED, READY_TO_SWITCH_ON, SWITCHED_ON, OPERATION_ENABLED, QUICK_STOP_ACTIVE, FAULT };
+
+typedef struct
+{
+    int power;
+    uint16_t lastControlword;
+    double position;
+    double velocity;
+    double torque;
+    double setPoint;
+    int moving;
+    int homing;
+    int homed;
+} Axis;
+
 typedef struct
 {
     uint32_t productCode;
@@ -149,6 +171,7 @@ typedef struct
     int state;
     int count;
     Entry entries[MAX_OBJECTS];
+    Axis axis[MAX_AXES];
 } Slave;
 
 static pthread_mutex_t busLock = PTHREAD_MUTEX_INITIALIZER;
@@ -531,8 +554,156 @@ int ec_receive_processdata_extern(void)
     return wkc;
 }
 
-/* Takes the master's outputs for every axis of the slave into its objects and returns the
- * drive's inputs. */
+/* ---- CiA 402 drive model ---- */
+
+static long long objectValue(Slave *s, int index, int isSigned)
+{
+    Entry *e = entry(s, index, 0);
+    return e == NULL ? 0 : (isSigned ? getSigned(e) : getValue(e));
+}
+
+static void setObject(Slave *s, int index, long long value)
+{
+    Entry *e = entry(s, index, 0);
+    if (e != NULL)
+        setValue(e, value);
+}
+
+/* Moves value towards target by at most step. */
+static double approach(double value, double target, double step)
+{
+    if (value < target)
+        return value + step < target ? value + step : target;
+    return value - step > target ? value - step : target;
+}
+
+/* The power state machine, driven by the controlword. */
+static void powerStateMachine(Axis *a, uint16_t cw)
+{
+    int resetEdge = (cw & 0x80) && !(a->lastControlword & 0x80);
+    if (a->power == FAULT)
+    {
+        if (resetEdge)
+            a->power = SWITCH_ON_DISABLED;
+        return;
+    }
+    if ((cw & 0x02) == 0)
+        a->power = SWITCH_ON_DISABLED; /* disable voltage */
+    else if ((cw & 0x06) == 0x02)
+        a->power = a->power == OPERATION_ENABLED || a->power == QUICK_STOP_ACTIVE ? QUICK_STOP_ACTIVE : SWITCH_ON_DISABLED;
+    else if (a->power == QUICK_STOP_ACTIVE)
+        ; /* left only by disabling the voltage */
+    else if ((cw & 0x07) == 0x06)
+        a->power = READY_TO_SWITCH_ON; /* shutdown */
+    else if ((cw & 0x0F) == 0x07 && a->power != SWITCH_ON_DISABLED)
+        a->power = SWITCHED_ON;
+    else if ((cw & 0x0F) == 0x0F && a->power != SWITCH_ON_DISABLED)
+        a->power = OPERATION_ENABLED;
+}
+
+/* One cycle of axis a at index offset o: power state, the mode of operation, the monitored
+ * objects and the statusword. */
+static void driveAxis(Slave *s, Axis *a, int o)
+{
+    uint16_t cw = (uint16_t)objectValue(s, 0x6040 + o, 0);
+    int bit4Edge = (cw & 0x10) && !(a->lastControlword & 0x10);
+    int halt = (cw & 0x100) != 0;
+    powerStateMachine(a, cw);
+
+    int mode = (int)objectValue(s, 0x6060 + o, 1);
+    if (mode == 1 || mode == 3 || mode == 4 || mode == 6)
+        setObject(s, 0x6061 + o, mode);
+    mode = (int)objectValue(s, 0x6061 + o, 1);
+
+    int enabled = a->power == OPERATION_ENABLED;
+    uint16_t sw = 0;
+    if (!enabled)
+    {
+        a->moving = a->homing = 0;
+        a->velocity = approach(a->velocity, 0, objectValue(s, 0x6085 + o, 0) * CYCLE);
+        a->torque = 0;
+        sw |= 0x0400;
+    }
+    else if (mode == 1)
+    {
+        /* Profile position: a rising edge of bit 4 takes a new set-point, absolute unless
+         * bit 6 asks for a relative one. */
+        if (bit4Edge && !halt)
+        {
+            double target = (double)objectValue(s, 0x607A + o, 1);
+            a->setPoint = (cw & 0x40) ? a->position + target : target;
+            a->moving = 1;
+        }
+        if (a->moving && !halt)
+        {
+            double speed = (double)objectValue(s, 0x6081 + o, 0);
+            double next = approach(a->position, a->setPoint, speed * CYCLE);
+            a->velocity = (next - a->position) / CYCLE;
+            a->position = next;
+            a->moving = a->position != a->setPoint;
+        }
+        else
+        {
+            a->velocity = 0;
+        }
+        sw |= a->moving ? 0 : 0x0400;
+        sw |= (cw & 0x10) ? 0x1000 : 0x8000;
+    }
+    else if (mode == 3)
+    {
+        /* Profile velocity */
+        double target = halt ? 0 : (double)objectValue(s, 0x60FF + o, 1);
+        double rate = (double)objectValue(s, fabs(target) > fabs(a->velocity) ? 0x6083 + o : 0x6084 + o, 0);
+        a->velocity = approach(a->velocity, target, rate * CYCLE);
+        a->position += a->velocity * CYCLE;
+        sw |= a->velocity == target ? 0x0400 : 0;
+        sw |= a->velocity == 0 ? 0x1000 : 0;
+    }
+    else if (mode == 4)
+    {
+        /* Profile torque */
+        double target = halt ? 0 : (double)objectValue(s, 0x6071 + o, 1);
+        a->torque = approach(a->torque, target, objectValue(s, 0x6087 + o, 0) * CYCLE);
+        sw |= a->torque == target ? 0x0400 : 0;
+        sw |= target == 0 ? 0x1000 : 0;
+    }
+    else if (mode == 6)
+    {
+        /* Homing: a rising edge of bit 4 starts it; it takes half a second and leaves the axis
+         * at the home offset. */
+        if (bit4Edge && !halt)
+        {
+            a->homing = (int)(0.5 / CYCLE);
+            a->homed = 0;
+        }
+        if (!(cw & 0x10))
+            a->homing = a->homed = 0;
+        if (a->homing > 0 && --a->homing == 0)
+        {
+            a->position = (double)objectValue(s, 0x607C + o, 1);
+            a->homed = 1;
+        }
+        sw |= a->homing > 0 ? 0 : 0x0400;
+        sw |= a->homed ? 0x1000 : 0;
+        sw |= (cw & 0x10) ? 0 : 0x8000;
+    }
+    a->lastControlword = cw;
+
+    static const uint16_t powerBits[] = { 0x0250, 0x0231, 0x0233, 0x0237, 0x0217, 0x0218 };
+    sw |= powerBits[a->power];
+    setObject(s, 0x6041 + o, sw);
+    setObject(s, 0x6064 + o, (long long)a->position);
+    setObject(s, 0x6062 + o, (long long)(a->moving ? a->setPoint : a->position));
+    setObject(s, 0x606C + o, (long long)a->velocity);
+    setObject(s, 0x606B + o, (long long)a->velocity);
+    setObject(s, 0x6077 + o, (long long)a->torque);
+    setObject(s, 0x6074 + o, (long long)a->torque);
+    /* Digital inputs: bit 2 is the home switch, on near position 0. */
+    setObject(s, 0x60FD + o, fabs(a->position) < 1000 ? 0x4 : 0);
+}
+
+/* Takes the master's outputs for every axis of the slave into its objects, runs the drive one
+ * cycle and returns the drive's inputs. Outputs are applied in Operational only. */
 void ec_copy_pdos(int number, PdoInput *in, const PdoOutput *out)
 {
     pthread_mutex_lock(&busLock);
@@ -542,11 +713,15 @@ void ec_copy_pdos(int number, PdoInput *in, const PdoOutput *out)
         for (int a = 0; a < s->axes; a++)
         {
             int o = 0x800 * a;
-            setValue(entry(s, 0x6040 + o, 0), out[a].controlword);
-            setValue(entry(s, 0x607A + o, 0), out[a].target_position);
-            setValue(entry(s, 0x60FF + o, 0), out[a].target_velocity);
-            setValue(entry(s, 0x6071 + o, 0), out[a].target_torque);
-            setValue(entry(s, 0x6060 + o, 0), out[a].modes_of_oper);
+            if (s->state == STATE_OP)
+            {
+                setObject(s, 0x6040 + o, out[a].controlword);
+                setObject(s, 0x607A + o, out[a].target_position);
+                setObject(s, 0x60FF + o, out[a].target_velocity);
+                setObject(s, 0x6071 + o, out[a].target_torque);
+                setObject(s, 0x6060 + o, out[a].modes_of_oper);
+                driveAxis(s, &s->axis[a], o);
+            }
             in[a].statusword = (uint16_t)getValue(entry(s, 0x6041 + o, 0));
             in[a].actual_position = (int32_t)getSigned(entry(s, 0x6064 + o, 0));
             in[a].actual_velocity = (int32_t)getSigned(entry(s, 0x606C + o, 0));
@@ -578,6 +753,16 @@ void standin_set_online(int number, int online)
         slaves[number - 1].online = online;
         slaves[number - 1].state = STATE_INIT;
     }
+    pthread_mutex_unlock(&busLock);
+}
+
+/* Puts an axis of a slave into the Fault state. */
+void standin_raise_fault(int number, int axis)
+{
+    pthread_mutex_lock(&busLock);
+    ensureBus();
+    if (number >= 1 && number <= slaveCount && axis >= 0 && axis < slaves[number - 1].axes)
+        slaves[number - 1].axis[axis].power = FAULT;
     pthread_mutex_unlock(&busLock);
 }
 

@@ -26,6 +26,9 @@ namespace EvmenexEtherCAT.Tests
 
         [DllImport("ecat_master_driver.dll")]
         public static extern long standin_process_data_cycles();
+
+        [DllImport("ecat_master_driver.dll")]
+        public static extern void standin_raise_fault(int number, int axis);
     }
 
     /// <summary>

@@ -103,9 +103,10 @@ namespace Evmenex.EtherCAT.Controller
         public override void RefreshValue()
         {
             var p = objController.GetFunctionOptionParameter();
-            // "X4" pads to at least four hex digits, e.g. 37 becomes "0025". Setting this raises
-            // OnTriggerFunctionOptionParameter.
-            vm.FunctionOptionParameter.Value = p.Value.ToUInt32().ToString("X4");
+            // "X4" pads to at least four hex digits, e.g. 37 becomes "0x0025"; the 0x prefix makes
+            // Save and OnTriggerFunctionOptionParameter read the text back as hex. Setting this
+            // raises OnTriggerFunctionOptionParameter.
+            vm.FunctionOptionParameter.Value = "0x" + p.Value.ToUInt32().ToString("X4");
 
             var options = GetFunctionOptions(p.Value.ToInt32());
             for (int i = 0; i < options.Count; i++)

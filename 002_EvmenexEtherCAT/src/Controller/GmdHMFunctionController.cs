@@ -102,9 +102,10 @@ namespace Evmenex.EtherCAT.Controller
         public override void RefreshValue()
         {
             var p = objController.GetFunctionOptionParameter();
-            // "X4" gives at least four hex digits, e.g. 1 becomes "0001". Setting it raises
+            // "X4" gives at least four hex digits, e.g. 1 becomes "0x0001"; the 0x prefix makes Save
+            // and OnTriggerFunctionOptionParameter read the text back as hex. Setting it raises
             // OnTriggerFunctionOptionParameter.
-            vm.FunctionOptionParameter.Value = p.Value.ToUInt32().ToString("X4");
+            vm.FunctionOptionParameter.Value = "0x" + p.Value.ToUInt32().ToString("X4");
 
             var opts = GetFunctionOptions(p.Value.ToInt32());
             for (int i = 0; i < opts.Count; i++)

@@ -337,7 +337,7 @@ namespace Evmenex.EtherCAT.Controller
             viewModelIndexMap.Add("MotorSpeedLimit", Tuple.Create<ushort, byte>(0x6080, 0x00));
             viewModelIndexMap.Add("MaxDecelerationLimit", Tuple.Create<ushort, byte>(0x60C6, 0x00));
             viewModelIndexMap.Add("PositionOffsetWindow", Tuple.Create<ushort, byte>(0x6065, 0x00));
-            viewModelIndexMap.Add("InPlaceWindow", Tuple.Create<ushort, byte>(0x0067, 0x00));
+            viewModelIndexMap.Add("InPlaceWindow", Tuple.Create<ushort, byte>(0x6067, 0x00));
             viewModelIndexMap.Add("PositionOffsetTime", Tuple.Create<ushort, byte>(0x6066, 0x00));
             viewModelIndexMap.Add("InPlaceWindowTime", Tuple.Create<ushort, byte>(0x6068, 0x00));
         }

@@ -10,8 +10,7 @@ namespace Evmenex.EtherCAT.Pdo
 
         /// <summary>
         /// Called again on each refresh pass, and each call moves one step. Check repeats until bit
-        /// 12 (0x1000) of the status word is clear, or fails once Timeout exceeds 1000. Timeout is
-        /// not advanced here.
+        /// 12 (0x1000) of the status word is clear, or fails once Timeout exceeds 1000.
         /// </summary>
         protected override void BackToZero(int axisIndex)
         {
@@ -39,6 +38,7 @@ namespace Evmenex.EtherCAT.Pdo
                     {
                         Step = (int)ActionStep.Check;
                     }
+                    Timeout++;
                     break;
                 // Success and Fail both return the machine to Idle before running the callback.
                 case (int)ActionStep.Success:

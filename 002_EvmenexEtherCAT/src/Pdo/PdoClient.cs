@@ -224,22 +224,22 @@ namespace Evmenex.EtherCAT.Pdo
                 // bytes.
                 byte[] value = new byte[4];
 
-                // Each axis's objects sit 800 above the previous axis's. For axis 2 the control
-                // word is 0x6040 + 1600 = 0x6680.
-                device.ReadEx((ushort)(0x6040 + 800 * CurrentSlaveAxis), 0, value, out _);
+                // Each axis's objects sit 0x800 above the previous axis's. For axis 2 the control
+                // word is 0x6040 + 0x1000 = 0x7040.
+                device.ReadEx((ushort)(0x6040 + 0x800 * CurrentSlaveAxis), 0, value, out _);
                 ControlWordTx = BitConverter.ToUInt16(value, 0);
 
 
-                device.ReadEx((ushort)(0x607A + 800 * CurrentSlaveAxis), 0, value, out _);
+                device.ReadEx((ushort)(0x607A + 0x800 * CurrentSlaveAxis), 0, value, out _);
                 TargetPositionTx = BitConverter.ToInt32(value, 0);
 
-                device.ReadEx((ushort)(0x60FF + 800 * CurrentSlaveAxis), 0, value, out _);
+                device.ReadEx((ushort)(0x60FF + 0x800 * CurrentSlaveAxis), 0, value, out _);
                 TargetVelocityTx = BitConverter.ToInt32(value, 0);
 
-                device.ReadEx((ushort)(0x6071 + 800 * CurrentSlaveAxis), 0, value, out _);
+                device.ReadEx((ushort)(0x6071 + 0x800 * CurrentSlaveAxis), 0, value, out _);
                 TargetTorqueTx = BitConverter.ToInt16(value, 0);
 
-                device.ReadEx((ushort)(0x6060 + 800 * CurrentSlaveAxis), 0, value, out _);
+                device.ReadEx((ushort)(0x6060 + 0x800 * CurrentSlaveAxis), 0, value, out _);
                 // The byte is tested as 0 to 255, so a negative mode is checked as its unsigned
                 // value. Undefined modes fall back to 1.
                 if (Enum.IsDefined(typeof(MotionSimulatorMode), (int)value[0]))

@@ -49,7 +49,7 @@ namespace Evmenex.EtherCAT.Pdo
                             {
                                 Step = (int)ActionStep.Check;
                             }
-
+                            Timeout++;
                         }
                     }
                     break;

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Evmenex.EtherCAT.Controller;
+using Evmenex.EtherCAT.Models;
+using Evmenex.EtherCAT.Pdo;
+using Xunit;
+
+namespace EvmenexEtherCAT.Tests
+{
+    public class MotionTests
+    {
+        /// <summary>
+        /// Arms an action as the motion simulator does and waits for the refresh loop to end it.
+        /// </summary>
+        private static PdoActionResult Run(PdoAction action, object argument = null)
+        {
+            var result = PdoActionResult.None;
+            using (var done = new ManualResetEventSlim())
+            {
+                PdoClient.Default.Run(action, argument, m => { result = m.Result; done.Set(); });
+                Assert.True(done.Wait(5000), action + " did not end");
+            }
+            return result;
+        }
+
+        private static TestProgram ConnectedAxis(int number, ushort axis, params uint[] productCodes)
+        {
+            var program = TestProgram.Connected(productCodes);
+            PdoClient.Default.CurrentSlaveNumber = 0;
+            PdoClient.Default.UpdateDevice(number, axis);
+            return program;
+        }
+
+        [Fact]
+        public void EnableDisableAndEmergencyStop()
+        {
+            using (ConnectedAxis(1, 0, 0x0201))
+            {
+                var pdo = PdoClient.Default;
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.Enable));
+                Assert.True(pdo.IsEnable());
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.Disable));
+                Assert.False(pdo.IsEnable());
+
+                Run(PdoAction.Enable);
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.EmergencyStop));
+                Assert.True(pdo.IsEnable() && pdo.IsEnmergencyStop());
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.DisableAfterEmergencyStop));
+                Assert.False(pdo.IsEnable() || pdo.IsEnmergencyStop());
+            }
+        }
+
+        [Fact]
+        public void RaisedFaultIsClearedByClearAlarm()
+        {
+            using (ConnectedAxis(1, 0, 0x0201))
+            {
+                var pdo = PdoClient.Default;
+                SimulatedBus.standin_raise_fault(1, 0);
+                TestProgram.WaitFor(() => pdo.IsFault());
+
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.ClearAlarm));
+                Assert.False(pdo.IsFault());
+            }
+        }
+
+        [Fact]
+        public void ModeChangeWaitsForTheDriveToEchoIt()
+        {
+            using (ConnectedAxis(1, 0, 0x0201))
+            {
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.ToggleMode, (sbyte)3));
+                Assert.Equal(3, PdoClient.Default.ModesOfOperDispRx);
+            }
+
+            // A drive that never shows the mode fails the change after its timeout.
+            var state = new PdoState(1);
+            var machine = new Rs232PdoStateMachine(1, 0, state) { Action = PdoAction.ToggleMode, Argument = (sbyte)2 };
+            for (int i = 0; i < 1010 && machine.Action != PdoAction.Idle; i++)
+                machine.Do(0);
+            Assert.Equal(PdoActionResult.Fail, machine.Result);
+        }
+
+        [Fact]
+        public void ProfilePositionLocateReachesTheTarget()
+        {
+            using (ConnectedAxis(1, 0, 0x0201))
+            {
+                var pdo = PdoClient.Default;
+                Run(PdoAction.ToggleMode, (sbyte)1);
+                Run(PdoAction.Enable);
+                pdo.TargetPositionTx = 5000;
+
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.Locate, new PPMode()));
+                TestProgram.WaitFor(() => pdo.ActualPositionRx == 5000 && pdo.IsArriveTarget());
+            }
+        }
+
+        [Fact]
+        public void HomingStartsAndFailsAfterItsTimeoutWhenTheDriveNeverAnswers()
+        {
+            using (ConnectedAxis(1, 0, 0x0201))
+            {
+                var pdo = PdoClient.Default;
+                Run(PdoAction.ToggleMode, (sbyte)6);
+                Run(PdoAction.Enable);
+
+                Assert.Equal(PdoActionResult.Success, Run(PdoAction.BackToZero));
+                TestProgram.WaitFor(() => pdo.IsCommandTargetZero() && pdo.IsArriveTarget());
+            }
+
+            // Operation enabled, but neither the Rs232 start bit 15 nor a clear Gmd bit 12 comes.
+            foreach (var statusword in new ushort[] { 0x0237, 0x1237 })
+            {
+                var state = new PdoState(1);
+                state.SetStatusWord(0, statusword);
+                PdoStateMachine machine = statusword == 0x0237
+                    ? new Rs232PdoStateMachine(1, 0, state)
+                    : (PdoStateMachine)new GmdPdoStateMachine(1, 0, state);
+                machine.Action = PdoAction.BackToZero;
+                for (int i = 0; i < 1010 && machine.Action != PdoAction.Idle; i++)
+                    machine.Do(0);
+                Assert.Equal(PdoActionResult.Fail, machine.Result);
+            }
+        }
+
+        [Fact]
+        public void SecondAxisIsSeededFromItsOwnObjects()
+        {
+            using (var program = TestProgram.Connected(0x0203))
+            {
+                // Without process data the drive keeps what the SDO writes put there.
+                PdoClient.Default.StopRefreshLoop();
+                var device = program.Parent.DeviceManager.SelectDevice(1);
+                device.WriteInt32(0x687A, 0, 4321);
+                device.WriteSByte(0x6860, 0, 3);
+
+                PdoClient.Default.CurrentSlaveNumber = 0;
+                PdoClient.Default.UpdateDevice(1, 1);
+                Assert.Equal(4321, PdoClient.Default.TargetPositionTx);
+                Assert.Equal(3, PdoClient.Default.ModesOfOperTx);
+            }
+        }
+
+        [Fact]
+        public void HomingMethodListComesFromTheShippedData()
+        {
+            var controller = RuntimeHelpers.GetUninitializedObject(typeof(HMController));
+            var list = (List<UserOption>)typeof(HMController)
+                .GetMethod("CreateBackToZeroList", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(controller, null);
+
+            Assert.Equal(31, list.Count);
+            Assert.Equal(1, list[0].Value);
+            Assert.Equal("负限位开关和Z脉冲", list[0].Name);
+            Assert.Equal(35, list[30].Value);
+        }
+    }
+}
