@@ -2,7 +2,8 @@
  * Stand-in for ecat_master_driver.dll, the EtherCAT master library that the program calls through
  * Interop/ECATMST.cs. It simulates a plain bus of servo drives that match the program's
  * ESI/EtherCATServo.xml: a network adapter list, slave enumeration, AL states, a store of SDO
- * objects per slave, process data and a CiA 402 drive model per axis. It exports only the
+ * objects per slave, process data, a CiA 402 drive model per axis and the drive's auto tuning.
+ * It exports only the
  * functions the program calls, plus
  * standin_* functions through which tests set up other buses and faults; the program never calls
  * those.
@@ -172,6 +173,7 @@ typedef struct
     int count;
     Entry entries[MAX_OBJECTS];
     Axis axis[MAX_AXES];
+    int tuningStart;
 } Slave;
 
 static pthread_mutex_t busLock = PTHREAD_MUTEX_INITIALIZER;
@@ -702,6 +704,49 @@ static void driveAxis(Slave *s, Axis *a, int o)
     setObject(s, 0x60FD + o, fabs(a->position) < 1000 ? 0x4 : 0);
 }
 
+/* ---- auto tuning ---- */
+
+/* One cycle of the drive's auto tuning: a rising edge of bit 0 of the control object starts a
+ * run whose progress climbs to 100 in one second, then the results are filled and the error
+ * stays 0; bit 15 restores the parameters from before the run and clears itself. The motion
+ * command jogs the position. */
+static void tuningCycle(Slave *s)
+{
+    Entry *control = s->gmd ? entry(s, 0x2021, 14) : entry(s, 0x2257, 0);
+    Entry *progress = s->gmd ? entry(s, 0x2021, 15) : entry(s, 0x2258, 0);
+    Entry *command = s->gmd ? entry(s, 0x2021, 27) : entry(s, 0x2261, 0);
+    Entry *position = s->gmd ? entry(s, 0x2005, 2) : entry(s, 0x5501, 0x10);
+    Entry *jog = s->gmd ? entry(s, 0x2047, 0x1A) : entry(s, 0x2604, 0);
+    int firstResult = s->gmd ? 33 : 0x11;
+    if (control == NULL)
+        return;
+
+    long long word = getValue(control);
+    int start = word & 1;
+    if (start && !s->tuningStart)
+        setValue(progress, 1);
+    s->tuningStart = start;
+    long long done = getValue(progress);
+    if (done > 0 && done < 100)
+    {
+        setValue(progress, done + 2 > 100 ? 100 : done + 2);
+        if (done + 2 >= 100)
+            for (int i = 0; i < 6; i++)
+                setValue(entry(s, s->gmd ? 0x2021 : 0x5501, firstResult + i), 10 * (i + 1));
+    }
+    if (word & 0x8000)
+    {
+        setValue(control, word & ~0x8000LL);
+        setValue(progress, 0);
+        for (int i = 0; i < 6; i++)
+            setValue(entry(s, s->gmd ? 0x2021 : 0x5501, firstResult + i), 0);
+    }
+
+    long long cmd = getValue(command);
+    long long step = cmd == 0x2A2A ? 10 * getSigned(jog) : cmd == 0x4A4A ? -10 * getSigned(jog) : 0;
+    setValue(position, getSigned(position) + step);
+}
+
 /* Takes the master's outputs for every axis of the slave into its objects, runs the drive one
  * cycle and returns the drive's inputs. Outputs are applied in Operational only. */
 void ec_copy_pdos(int number, PdoInput *in, const PdoOutput *out)
@@ -729,6 +774,7 @@ void ec_copy_pdos(int number, PdoInput *in, const PdoOutput *out)
             in[a].modes_of_oper_disp = (int8_t)getSigned(entry(s, 0x6061 + o, 0));
             in[a].digital_inputs = (uint32_t)getValue(entry(s, 0x60FD + o, 0));
         }
+        tuningCycle(s);
     }
     pthread_mutex_unlock(&busLock);
 }

@@ -36,9 +36,8 @@ namespace Evmenex.EtherCAT.ViewModels
 
             // The low four bits give the response preset.
             mode.ResponseMode = (AutoTuningResponseMode)(value & 15);
-            // The masked bits are cast without shifting, so bit 4 set gives the enum value 16, not
-            // 1.
-            mode.PositionMode = (AutoTuningPositionMode)(value & 240);
+            // Bits 4-7 give the position mode, so bit 4 set (Trace, as SetMode writes it) gives 1.
+            mode.PositionMode = (AutoTuningPositionMode)((value >> 4) & 0xF);
             mode.Unit = (AutoTuningUnit)Read(9504, 0);
             mode.Range = Read(9265, 0);
 

@@ -44,10 +44,12 @@ namespace Evmenex.EtherCAT.ViewModels
         public AutoTuningMode GetMode()
         {
             var value = default(AutoTuningMode);
-            var bits = Read(8225, 13).GetBit(8, 2);
+            // Word 13 holds the response in bits 0-1 and the position mode in bits 4-7, as SetMode
+            // writes them; the unit is read where SetMode writes it.
+            var bits = Read(8225, 13);
             value.ResponseMode = (AutoTuningResponseMode) (bits & 0x0F);
-            value.PositionMode = (AutoTuningPositionMode) (bits & 0xF0);
-            value.Unit = (AutoTuningUnit) Read(9504, 0x00);
+            value.PositionMode = (AutoTuningPositionMode) ((bits >> 4) & 0x0F);
+            value.Unit = (AutoTuningUnit) Read(8192, 0x34);
             value.Range = Read(8208, 20);
             return value;
         }
@@ -134,11 +136,11 @@ namespace Evmenex.EtherCAT.ViewModels
 
         public AutoTuningRuningSetup GetRuningSetup()
         {
-            // RunMode holds the whole word 13. CanBlockTuningFail comes from bit 10 of that same
-            // word.
+            // RunMode is the 2-bit field at bit 8 of word 13, where SetRuningSetup writes it.
+            // CanBlockTuningFail comes from bit 10 of that same word.
             return new AutoTuningRuningSetup
             {
-                RunMode = Read(8225, 13),
+                RunMode = Read(8225, 13).GetBit(8, 2),
                 CurrentPosition = GetCurrentPosition(),
                 Start = Read(8225, 18) / _positionFactor,
                 End = Read(8225, 19) / _positionFactor,
