@@ -2,11 +2,16 @@
  * Stand-in for ecat_master_driver.dll, the EtherCAT master library that the program calls through
  * Interop/ECATMST.cs. It simulates a plain bus of servo drives that match the program's
  * ESI/EtherCATServo.xml: a network adapter list, slave enumeration, AL states, a store of SDO
- * objects per slave, process data, a CiA 402 drive model per axis and the drive's auto tuning.
- * It exports only the
+ * objects per slave, process data, a CiA 402 drive model per axis, the drive's auto tuning and
+ * firmware download over FoE. It exports only the
  * functions the program calls, plus
  * standin_* functions through which tests set up other buses and faults; the program never calls
  * those.
+ *
+ * FoE: a drive takes a firmware file only in Boot, in packets of its FoE frame length (244 bytes,
+ * as ESI/EtherCATServo.xml gives it) less 12 bytes of header. A firmware file for the simulated
+ * drives carries its password in its first four bytes (little-endian); a download with another
+ * password is refused.
  *
  * Built by gcc in the test build (tests/EvmenexEtherCAT.Tests) as ecat_master_driver.dll.so.
  */
@@ -15,6 +20,7 @@
 #include <math.h>
 #include <stdio.h>
 #include <string.h>
+#include <unistd.h>
 
 #define MAX_SLAVES 16
 #define MAX_OBJECTS 192
@@ -34,6 +40,12 @@
 #define ABORT_LENGTH_LOW 0x06070013
 #define ABORT_NO_SUBINDEX 0x06090011
 #define ABORT_CANNOT_STORE 0x08000020
+
+/* FoE error codes */
+#define FOE_WRONG_PASSWORD 0x8002
+#define FOE_BOOTSTRAP_ONLY 0x8008
+#define FOE_NOT_ACCESSIBLE 0x8009
+#define FOE_PAYLOAD (244 - 12)
 
 #define VENDOR_ID 0x4321
 #define MAX_AXES 2
@@ -777,6 +789,52 @@ void ec_copy_pdos(int number, PdoInput *in, const PdoOutput *out)
         tuningCycle(s);
     }
     pthread_mutex_unlock(&busLock);
+}
+
+/* ---- FoE ---- */
+
+Ret foe_fw_update(int number, const char *path, const char *name, uint32_t password, uint16_t *packets)
+{
+    (void)name;
+    Ret ret = { 0, 0 };
+    pthread_mutex_lock(&busLock);
+    Slave *s = reachable(number);
+    int inBoot = s != NULL && s->state == STATE_BOOT;
+    pthread_mutex_unlock(&busLock);
+    if (s == NULL)
+        return ret;
+    ret.wkc = 1;
+    if (!inBoot)
+    {
+        ret.abort_code = FOE_BOOTSTRAP_ONLY;
+        return ret;
+    }
+    FILE *file = fopen(path, "rb");
+    if (file == NULL)
+    {
+        ret.abort_code = FOE_NOT_ACCESSIBLE;
+        return ret;
+    }
+    uint8_t header[4] = { 0 };
+    size_t got = fread(header, 1, sizeof(header), file);
+    uint32_t filePassword = header[0] | header[1] << 8 | header[2] << 16 | (uint32_t)header[3] << 24;
+    if (got != sizeof(header) || filePassword != password)
+    {
+        fclose(file);
+        ret.abort_code = FOE_WRONG_PASSWORD;
+        return ret;
+    }
+    /* One packet per payload, the first one holding the header already read. */
+    uint8_t buffer[FOE_PAYLOAD];
+    size_t count = got + fread(buffer, 1, FOE_PAYLOAD - got, file);
+    while (count > 0)
+    {
+        (*packets)++;
+        usleep(1000);
+        count = fread(buffer, 1, FOE_PAYLOAD, file);
+    }
+    fclose(file);
+    return ret;
 }
 
 /* ---- set up by tests only ---- */

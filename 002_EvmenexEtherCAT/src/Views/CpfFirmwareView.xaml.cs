@@ -17,5 +17,10 @@ namespace Evmenex.EtherCAT.Views
             InitializeComponent();
             this.DataContext = viewModel;
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
     }
 }
