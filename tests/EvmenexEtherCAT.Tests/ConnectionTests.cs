@@ -38,7 +38,7 @@ namespace EvmenexEtherCAT.Tests
             program.Connect.RefreshNetwork();
             program.Connect.SelectedNetwork = program.Connect.Networks[1];
 
-            Assert.Empty(program.Connect.TryScanSlaveDevice(1));
+            Assert.Empty(program.Connect.TryScanSlaveDevice(1, TestContext.Current.CancellationToken));
         }
 
         [Fact]
