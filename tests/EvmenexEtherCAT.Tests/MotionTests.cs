@@ -25,6 +25,16 @@ namespace EvmenexEtherCAT.Tests
             return result;
         }
 
+        /// <summary>
+        /// Runs a machine on its own state until it ends or a little past its 1000-call timeout.
+        /// </summary>
+        private static PdoActionResult DoUntilIdle(PdoStateMachine machine)
+        {
+            for (int i = 0; i < 1010 && machine.Action != PdoAction.Idle; i++)
+                machine.Do(0);
+            return machine.Result;
+        }
+
         private static TestProgram ConnectedAxis(int number, ushort axis, params uint[] productCodes)
         {
             var program = TestProgram.Connected(productCodes);
@@ -78,9 +88,7 @@ namespace EvmenexEtherCAT.Tests
             // A drive that never shows the mode fails the change after its timeout.
             var state = new PdoState(1);
             var machine = new Rs232PdoStateMachine(1, 0, state) { Action = PdoAction.ToggleMode, Argument = (sbyte)2 };
-            for (int i = 0; i < 1010 && machine.Action != PdoAction.Idle; i++)
-                machine.Do(0);
-            Assert.Equal(PdoActionResult.Fail, machine.Result);
+            Assert.Equal(PdoActionResult.Fail, DoUntilIdle(machine));
         }
 
         [Fact]
@@ -120,9 +128,7 @@ namespace EvmenexEtherCAT.Tests
                     ? new Rs232PdoStateMachine(1, 0, state)
                     : (PdoStateMachine)new GmdPdoStateMachine(1, 0, state);
                 machine.Action = PdoAction.BackToZero;
-                for (int i = 0; i < 1010 && machine.Action != PdoAction.Idle; i++)
-                    machine.Do(0);
-                Assert.Equal(PdoActionResult.Fail, machine.Result);
+                Assert.Equal(PdoActionResult.Fail, DoUntilIdle(machine));
             }
         }
 
