@@ -105,6 +105,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void SnapshotFileReadsBackAndAForeignTypeIsRefused()
         {
+            SlaveInformationManager.Default.Reload();
             var info = SlaveInformationManager.Default.GetInfo(0x0201, new SlaveVersion(2, 4, 3));
             var data = info.CreateData();
             data.Number = 1;
