@@ -4,6 +4,7 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("urn:fluent-ribbon", "Fluent")]
@@ -149,10 +150,28 @@ namespace Fluent
     }
 
     /// <summary>
-    /// 下拉按钮：单击展开其菜单项
+    /// 下拉按钮：单击在按钮下方展开其菜单项
     /// </summary>
-    public class DropDownButton : System.Windows.Controls.MenuItem
+    [ContentProperty("Items")]
+    public class DropDownButton : Button
     {
+        private readonly ContextMenu menu = new ContextMenu { Placement = PlacementMode.Bottom };
+
+        public DropDownButton()
+        {
+            menu.PlacementTarget = this;
+        }
+
+        public ItemCollection Items
+        {
+            get { return menu.Items; }
+        }
+
+        protected override void OnClick()
+        {
+            base.OnClick();
+            menu.IsOpen = true;
+        }
     }
 
     /// <summary>

@@ -549,9 +549,9 @@ namespace Evmenex.EtherCAT.Views
         #region 帮助菜单
         private void RibbonButtonHelp_Click(object sender, RoutedEventArgs e)
         {
-            // The manual is resolved against the current directory and opened through its shell
+            // The manual is resolved against the program's own folder and opened through its shell
             // file association.
-            Process.Start(new ProcessStartInfo(Path.Combine(Environment.CurrentDirectory,"EtherCAT调试软件 用户手册.pdf")) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(Path.Combine(Operation.GetBinaryDirectory(),"EtherCAT调试软件 用户手册.pdf")) { UseShellExecute = true });
         }
 
         #endregion
@@ -614,7 +614,8 @@ namespace Evmenex.EtherCAT.Views
         //灰
         private void ribbon_IsHitTestVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // When the ribbon stops taking input, the firmware document "4" is disabled with it.
+            // When the ribbon stops taking input, every document but the firmware page "4" is
+            // disabled with it.
             var flag = (bool)e.NewValue;
 
             viewController.Enable(flag, "4");

@@ -42,6 +42,9 @@ namespace AvalonDock.Layout
                 if (e.NewItems != null)
                     foreach (LayoutContent item in e.NewItems)
                         item.Parent = this;
+                // A document leaving left of the selected one moves the selection down with it.
+                if (e.OldItems != null && e.OldStartingIndex < selectedContentIndex)
+                    selectedContentIndex--;
             };
         }
 
