@@ -144,9 +144,9 @@ typedef struct
 
 static const Product products[] =
 {
-    { 0x0201, "ES1", 1, 0 },
-    { 0x0203, "ES2", 2, 0 },
-    { 0x0401, "EG1", 1, 1 },
+    { 0x0281, "ES1", 1, 0 },
+    { 0x0283, "ES2", 2, 0 },
+    { 0x0481, "EG1", 1, 1 },
 };
 
 typedef struct
@@ -271,17 +271,17 @@ static void setupSlave(int n, uint32_t productCode)
     s->online = 1;
     addObjects(s, commonObjects, 0);
     setValue(entry(s, 0x1018, 2), productCode);
-    if (productCode == 0x0201 || productCode == 0x0203)
+    if (productCode == 0x0281 || productCode == 0x0283)
     {
         addObjects(s, rs232UnitObjects, 0);
         for (int a = 0; a < s->axes; a++)
             addObjects(s, rs232AxisObjects, 0x800 * a);
     }
-    else if (productCode == 0x0401)
+    else if (productCode == 0x0481)
     {
         addObjects(s, gmdUnitObjects, 0);
     }
-    if (productCode == 0x0201 || productCode == 0x0203 || productCode == 0x0401)
+    if (productCode == 0x0281 || productCode == 0x0283 || productCode == 0x0481)
     {
         for (int a = 0; a < s->axes; a++)
             addObjects(s, cia402Objects, 0x800 * a);
@@ -301,7 +301,7 @@ static void ensureBus(void)
 {
     if (slaveCount < 0)
     {
-        const uint32_t codes[] = { 0x0201, 0x0203 };
+        const uint32_t codes[] = { 0x0281, 0x0283 };
         configureBus(2, codes);
     }
 }

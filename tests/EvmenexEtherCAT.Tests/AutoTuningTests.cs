@@ -22,7 +22,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void PickingADriveOrAxisOpensItsWizardWithTheClientOfItsProtocol()
         {
-            using (var program = TestProgram.Connected(0x0203, 0x0401))
+            using (var program = TestProgram.Connected(0x0283, 0x0481))
             {
                 var devices = program.Parent.DeviceManager;
                 devices.SelectDevice(1).WriteInt32(0x2256, 0, 0x12);
@@ -48,7 +48,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void EachClientKeepsTheTuningModeAndRunsATuning()
         {
-            using (var program = TestProgram.Connected(0x0201, 0x0401))
+            using (var program = TestProgram.Connected(0x0281, 0x0481))
             {
                 var devices = program.Parent.DeviceManager;
                 foreach (IAutoTuningBase client in new IAutoTuningBase[]
@@ -80,7 +80,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void WizardGoesStepByStepAndHoldsOnTheRangeUntilMotionIsEnabled()
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var device = program.Parent.DeviceManager.SelectDevice(1);
                 var wizard = new AutoTuningViewModelFactory().CreateViewModel(device, 0);

@@ -10,7 +10,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void ScanConnectsTheSlavesAndWalksThemToOperational()
         {
-            using (var program = TestProgram.Connected(0x0201, 0x0203))
+            using (var program = TestProgram.Connected(0x0281, 0x0283))
             {
                 var connect = program.Connect;
                 Assert.Equal(new[] { "sim0 (simulated EtherCAT bus)", "sim1 (no slaves)" }, connect.Networks);
@@ -18,7 +18,7 @@ namespace EvmenexEtherCAT.Tests
                 Assert.Equal(new[] { 1, 2 }, connect.Slaves.Select(s => s.Number));
                 var slave = connect.Slaves[1];
                 Assert.Equal("EtherCAT 双轴伺服驱动器 ES2", slave.Name);
-                Assert.Equal(0x0203u, slave.PID);
+                Assert.Equal(0x0283u, slave.PID);
                 Assert.Equal("2-3-4", slave.Version.ToString());
                 Assert.False(slave.Unknown);
                 Assert.Equal(2, program.Parent.DeviceManager.SelectDevice(2).Info.AxisCount);
@@ -44,7 +44,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void DisconnectStopsTheLoopsAndClosesTheBus()
         {
-            var program = TestProgram.Connected(0x0201);
+            var program = TestProgram.Connected(0x0281);
             program.Connect.FreeNetworkNow();
 
             Assert.False(program.Connect.IsConnected);
@@ -58,7 +58,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void SlaveDroppingOffIsReportedOfflineOnce()
         {
-            using (var program = TestProgram.Connected(0x0201, 0x0201, 0x0203))
+            using (var program = TestProgram.Connected(0x0281, 0x0281, 0x0283))
             {
                 var reported = new System.Collections.Generic.List<int>();
                 program.Connect.SlaveOffline += (s, number) => reported.Add(number);
@@ -81,21 +81,21 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void SlaveOfAProductTheLibraryLacksIsMarkedForTheVersionCheck()
         {
-            using (var program = TestProgram.Connected(0x0201, 0x0999))
+            using (var program = TestProgram.Connected(0x0281, 0x0999))
             {
                 var unknown = program.Connect.Slaves[1];
                 Assert.True(unknown.Unknown);
                 Assert.Equal("SLAVE2(不支持)", unknown.Name);
                 Assert.Equal(0x0999u, unknown.PID);
                 Assert.False(SlaveInformationManager.Default.ContainProductCode(unknown.PID));
-                Assert.True(SlaveInformationManager.Default.ContainVersion(0x0201, program.Connect.Slaves[0].Version));
+                Assert.True(SlaveInformationManager.Default.ContainVersion(0x0281, program.Connect.Slaves[0].Version));
             }
         }
 
         [Fact]
         public void SdoValueWrittenReadsBackAndAFailedAccessGivesItsAbortCode()
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var device = program.Parent.DeviceManager.SelectDevice(1);
                 Assert.True(device.WriteUInt32(0x6081, 0, 123456).Success);

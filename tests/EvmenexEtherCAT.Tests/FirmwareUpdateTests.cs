@@ -33,7 +33,7 @@ namespace EvmenexEtherCAT.Tests
         /// </summary>
         private static FOESlaveViewModel UpdateOnTheFirmwarePage(uint password)
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var foe = program.Parent.FOEVM;
                 var slave = foe.Slaves.Single();
@@ -76,7 +76,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void FoeDownloadCountsItsPacketsAndNeedsBoot()
         {
-            using (TestProgram.Connected(0x0201))
+            using (TestProgram.Connected(0x0281))
             {
                 var path = FirmwareFile(1000);
                 var counter = Marshal.AllocHGlobal(2);

@@ -46,7 +46,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void EnableDisableAndEmergencyStop()
         {
-            using (ConnectedAxis(1, 0, 0x0201))
+            using (ConnectedAxis(1, 0, 0x0281))
             {
                 var pdo = PdoClient.Default;
                 Assert.Equal(PdoActionResult.Success, Run(PdoAction.Enable));
@@ -65,7 +65,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void RaisedFaultIsClearedByClearAlarm()
         {
-            using (ConnectedAxis(1, 0, 0x0201))
+            using (ConnectedAxis(1, 0, 0x0281))
             {
                 var pdo = PdoClient.Default;
                 SimulatedBus.standin_raise_fault(1, 0);
@@ -79,7 +79,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void ModeChangeWaitsForTheDriveToEchoIt()
         {
-            using (ConnectedAxis(1, 0, 0x0201))
+            using (ConnectedAxis(1, 0, 0x0281))
             {
                 Assert.Equal(PdoActionResult.Success, Run(PdoAction.ToggleMode, (sbyte)3));
                 Assert.Equal(3, PdoClient.Default.ModesOfOperDispRx);
@@ -94,7 +94,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void ProfilePositionLocateReachesTheTarget()
         {
-            using (ConnectedAxis(1, 0, 0x0201))
+            using (ConnectedAxis(1, 0, 0x0281))
             {
                 var pdo = PdoClient.Default;
                 Run(PdoAction.ToggleMode, (sbyte)1);
@@ -109,7 +109,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void HomingStartsAndFailsAfterItsTimeoutWhenTheDriveNeverAnswers()
         {
-            using (ConnectedAxis(1, 0, 0x0201))
+            using (ConnectedAxis(1, 0, 0x0281))
             {
                 var pdo = PdoClient.Default;
                 Run(PdoAction.ToggleMode, (sbyte)6);
@@ -135,7 +135,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void SecondAxisIsSeededFromItsOwnObjects()
         {
-            using (var program = TestProgram.Connected(0x0203))
+            using (var program = TestProgram.Connected(0x0283))
             {
                 // Without process data the drive keeps what the SDO writes put there.
                 PdoClient.Default.StopRefreshLoop();

@@ -34,7 +34,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void UploadShowsTheDriveValuesAndDownloadWritesTheEditedOnes()
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var od = program.Parent.ObjectDictionaryVM;
                 var device = program.Parent.DeviceManager.SelectDevice(1);
@@ -62,7 +62,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void DownloadReportsAValueThatReadsBackDifferently()
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var od = program.Parent.ObjectDictionaryVM;
                 // The process data overwrites the controlword between the write and the read-back.
@@ -81,7 +81,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void SaveAndRestoreFactorySettingsOnTheDrive()
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var device = program.Parent.DeviceManager.SelectDevice(1);
                 Assert.False(device.IsSavedSuccessfully());
@@ -106,7 +106,7 @@ namespace EvmenexEtherCAT.Tests
         public void SnapshotFileReadsBackAndAForeignTypeIsRefused()
         {
             SlaveInformationManager.Default.Reload();
-            var info = SlaveInformationManager.Default.GetInfo(0x0201, new SlaveVersion(2, 4, 3));
+            var info = SlaveInformationManager.Default.GetInfo(0x0281, new SlaveVersion(2, 4, 3));
             var data = info.CreateData();
             data.Number = 1;
             data.DataDictionary[Operation.CreateIndex(0x2004, 0)] = BitConverter.GetBytes(321);
@@ -122,7 +122,7 @@ namespace EvmenexEtherCAT.Tests
 
                 var read = Operation.Deserialize(path);
                 Assert.Equal(1, read.Count);
-                Assert.Equal(0x0201u, read.Data[1].ProductCode);
+                Assert.Equal(0x0281u, read.Data[1].ProductCode);
                 Assert.Equal(info.Version, read.Data[1].Version);
                 Assert.Equal(321, BitConverter.ToInt32(read.Data[1].DataDictionary[Operation.CreateIndex(0x2004, 0)], 0));
                 Assert.Equal(0, BitConverter.ToInt32(read.Data[1].DataDictionary[Operation.CreateIndex(0x1010, 1)], 0));
@@ -140,7 +140,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void CompareListsTheDifferencesAndCopyRemovesThem()
         {
-            using (var program = TestProgram.Connected(0x0201, 0x0201))
+            using (var program = TestProgram.Connected(0x0281, 0x0281))
             {
                 var od = program.Parent.ObjectDictionaryVM;
                 program.Parent.DeviceManager.SelectDevice(2).WriteInt32(0x2004, 0, 250);
@@ -173,7 +173,7 @@ namespace EvmenexEtherCAT.Tests
         [Fact]
         public void ToolReadsAndWritesAnIndexGivenWithA0xPrefix()
         {
-            using (var program = TestProgram.Connected(0x0201))
+            using (var program = TestProgram.Connected(0x0281))
             {
                 var tool = program.Parent.ObjectDictionaryToolVM;
                 tool.SelectedSlave = program.Connect.Slaves[0];

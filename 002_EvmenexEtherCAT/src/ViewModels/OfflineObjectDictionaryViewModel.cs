@@ -227,6 +227,7 @@ namespace Evmenex.EtherCAT.ViewModels
             node.Item.MenuVisiable = false;
             node.Item.MenuItems = null;
             dataMap.Remove(node.Item.Number);
+            objectsDic.Remove(node.Item.Number);
 
             // Renumbers the remaining nodes to 1..Count. Going upwards is safe because each target
             // number is already free. Example: removing 2 of 4 moves 3→2, then 4→3.
@@ -251,6 +252,9 @@ namespace Evmenex.EtherCAT.ViewModels
                         dataMap.Remove(curNum);
                         dataMap.Add(newNum, data);
                     }
+                    // The cached rows move with their drive.
+                    if (objectsDic.Remove(curNum, out var items))
+                        objectsDic.Add(newNum, items);
                     RefreshNodeNumber(SlaveNavigation[i - 1], i);
                 }
                 else
@@ -445,6 +449,9 @@ namespace Evmenex.EtherCAT.ViewModels
                         dataMap.Remove(curNum);
                         dataMap.Add(newNum, data);
                     }
+                    // The cached rows move with their drive.
+                    if (objectsDic.Remove(curNum, out var items))
+                        objectsDic.Add(newNum, items);
                     RefreshNodeNumber(SlaveNavigation[i - 1], i);
                 }
                 else
