@@ -36,9 +36,10 @@ namespace Evmenex.EtherCAT
         {
             // The value is parsed in fromBase, but the limits are parsed in the base set by
             // item.NumberStyle, so the two bases can differ. In base 16, Convert reads a limit as
-            // the bit pattern of the narrow type, so "FF" as SINT is -1. The value is widened to
-            // long, so the same "FF" is 255. Text that does not parse throws instead of returning
-            // false. STRING and unknown types throw NotImplementedException.
+            // the bit pattern of the narrow type, so "FF" as SINT is -1. A base-16 value of a
+            // signed type that fits the type's width is read the same way, as GetValueString
+            // prints it. Text that does not parse throws instead of returning false. STRING and
+            // unknown types throw NotImplementedException.
             bool result = false;
             int _base = item.NumberStyle == NumberStyles.HexNumber ? 16 : 10;
             switch (item.DataType)
@@ -46,6 +47,7 @@ namespace Evmenex.EtherCAT
                 case "SINT":
                     {
                         long sb = Convert.ToInt64(value, fromBase);
+                        if (fromBase == 16 && sb <= byte.MaxValue) sb = (sbyte)sb;
                         sbyte max = Convert.ToSByte(item.Maximum, _base);
                         sbyte min = Convert.ToSByte(item.Minimum, _base);
                         // Comparing as long makes a value outside the type's range fail the check
@@ -65,6 +67,7 @@ namespace Evmenex.EtherCAT
                 case "INT":
                     {
                         long sw = Convert.ToInt64(value, fromBase);
+                        if (fromBase == 16 && sw <= ushort.MaxValue) sw = (short)sw;
                         short max = Convert.ToInt16(item.Maximum, _base);
                         short min = Convert.ToInt16(item.Minimum, _base);
                         result = !(sw < (long)min || sw > (long)max);
@@ -81,6 +84,7 @@ namespace Evmenex.EtherCAT
                 case "DINT":
                     {
                         long sd = Convert.ToInt64(value, fromBase);
+                        if (fromBase == 16 && sd <= uint.MaxValue) sd = (int)sd;
                         int max = Convert.ToInt32(item.Maximum, _base);
                         int min = Convert.ToInt32(item.Minimum, _base);
                         result = !(sd < (long)min || sd > (long)max);

@@ -1145,8 +1145,7 @@ namespace Evmenex.EtherCAT
                                         indexNode = subInfoNodeCollection[i].SelectSingleNode("Info/MinValue");
 
                                         // New entries use the overload that logs and returns empty
-                                        // on bad text. Default below still uses the throwing
-                                        // overload.
+                                        // on bad text or an unhandled type.
                                         data.Minimum = StringToDecimal(indexNode?.InnerText, data);
 
                                         indexNode = subInfoNodeCollection[i].SelectSingleNode("Info/MaxValue");
@@ -1162,7 +1161,7 @@ namespace Evmenex.EtherCAT
                                         else
                                         {
                                             indexNode = subInfoNodeCollection[i].SelectSingleNode("Info/DefaultValue");
-                                            data.Default = StringToDecimal(indexNode?.InnerText, data.DataType, data.NumberStyle);
+                                            data.Default = StringToDecimal(indexNode?.InnerText, data);
                                         }
 
                                         indexNode = subInfoNodeCollection[i].SelectSingleNode("Info/VendorSpecific/Unit");
@@ -1337,7 +1336,7 @@ namespace Evmenex.EtherCAT
                             else
                             {
                                 indexNode = node.SelectSingleNode("Info/DefaultValue");
-                                data.Default = StringToDecimal(indexNode?.InnerText, data.DataType, data.NumberStyle);
+                                data.Default = StringToDecimal(indexNode?.InnerText, data);
                             }
 
                             indexNode = node.SelectSingleNode("Info/VendorSpecific/Unit");
@@ -1441,7 +1440,7 @@ namespace Evmenex.EtherCAT
             }
 
             // Cancelling the dialog returns without writing anything.
-            using (Stream stream = new FileStream(dialog.FileName, FileMode.OpenOrCreate, FileAccess.Write))
+            using (Stream stream = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write))
             {
                 formatter.Serialize(stream, document);
             }
@@ -1565,7 +1564,7 @@ namespace Evmenex.EtherCAT
         public static int GetSeriesType(uint pid)
         {
             // Bit 7 of the low byte and bit 7 of the next byte select the series. For example, pid
-            // 0x8012 gives 1, 0x0012 gives 2, and 0x0085 gives 4. With both bits set the result is
+            // 0x8012 gives 1, 0x0012 gives 2, and 0x0085 gives 3. With both bits set the result is
             // -1.
             var b2 = (byte)((pid & 0xFF00) >> 8);
             var b1 = (byte)(pid & 0xFF);

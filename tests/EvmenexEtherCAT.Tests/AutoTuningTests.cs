@@ -98,6 +98,15 @@ namespace EvmenexEtherCAT.Tests
                 device.ReadInt32(0x2261, 0, out int command);
                 Assert.Equal(0x1A1A, command);
 
+                // Back from the operation step (reached past the start question), the drive jogs again.
+                wizard.GotoStep(2);
+                wizard.Operation.LastCommand.Execute(null);
+                Assert.Same(wizard.Range, wizard.CurrentItem);
+                wizard.Range.EnableMotion.Execute(null);
+                var start = wizard.Range.CurrentPosition;
+                wizard.Range.CW.Execute(null);
+                TestProgram.WaitFor(() => wizard.Range.CurrentPosition > start);
+
                 wizard.Range.LastCommand.Execute(null);
                 Assert.Same(wizard.Preset, wizard.CurrentItem);
                 wizard.Dispose();

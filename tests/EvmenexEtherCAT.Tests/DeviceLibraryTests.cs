@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml;
 using Evmenex.EtherCAT;
 using Evmenex.EtherCAT.Models;
 using Xunit;
@@ -25,6 +26,36 @@ namespace EvmenexEtherCAT.Tests
             Assert.Equal(2, controlword.Length);
             Assert.Equal(2, manager.GetAxisCount(0x0283));
             Assert.Equal(AppProtocol.Gmd, manager.GetInfos().Single(s => s.ProductCode == 0x0481).AppProtocol);
+        }
+
+        [Fact]
+        public void ADescriptionAddedOrWithAnUnhandledTypeIsStillKnown()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(
+                "<Device><Type ProductCode=\"#x0777\">R1</Type><Profile><Dictionary><DataTypes/><Objects>" +
+                "<Object><Index>#x2000</Index><Name>Real</Name><Type>REAL</Type><BitSize>32</BitSize>" +
+                "<Info><DefaultValue>1.5</DefaultValue></Info><Flags><Access>rw</Access></Flags></Object>" +
+                "<Object><Index>#x2001</Index><Name>Dint</Name><Type>DINT</Type><BitSize>32</BitSize>" +
+                "<Info><DefaultValue>7</DefaultValue></Info><Flags><Access>rw</Access></Flags></Object>" +
+                "</Objects></Dictionary></Profile></Device>");
+            var info = new SlaveInformation();
+
+            Assert.True(Operation.LoadSlave(info, document.DocumentElement, (id, version) => true));
+            Assert.Equal("7", info.ObjectDictionary[Operation.CreateIndex(0x2001, 0)].Default);
+
+            var manager = SlaveInformationManager.Default;
+            manager.Reload();
+            try
+            {
+                manager.Add(info);
+                Assert.True(manager.ContainProductCode(0x0777));
+                Assert.True(manager.Contain(0x0777, new SlaveVersion(2, 0, 0)));
+            }
+            finally
+            {
+                manager.Reload();
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
@@ -41,6 +42,9 @@ namespace EvmenexEtherCAT.Tests
                 device.WriteUInt32(0x6081, 0, 777);
 
                 Assert.Empty(Upload(od, 1).Objects);
+                // A number without a drive shows no rows and leaves the list usable.
+                od.UpdateSlaveObjects(9, new SlaveVersion());
+                Assert.Empty(od.ObjectItems);
                 var row = Row(od, 1, 0x6081, 0);
                 Assert.Equal("777", row.ValueString);
 
@@ -93,6 +97,25 @@ namespace EvmenexEtherCAT.Tests
                 Assert.True(device.IsRestoredSuccessfully());
                 device.ReadUInt32(0x6081, 0, out uint value);
                 Assert.Equal(100000u, value);
+            }
+        }
+
+        [Fact]
+        public void FactoryRestoreOfADriveListWithAnUnknownDriveUploadsTheKnownOne()
+        {
+            using (var program = TestProgram.Connected(0x0281, 0x0999))
+            {
+                var od = program.Parent.ObjectDictionaryVM;
+                var progress = new OperationProgressViewModel("恢复出厂");
+                typeof(OnlineObjectDictionaryViewModel).GetField("progressVM", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(od, progress);
+                program.Parent.DeviceManager.SelectDevice(1).WriteUInt32(0x6081, 0, 5);
+
+                // The worker that 恢复出厂 starts for the drives chosen in its dialog.
+                typeof(OnlineObjectDictionaryViewModel).GetMethod("RestoreDriver", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(od, new object[] { program.Parent.DeviceManager.SelectDevices(new[] { 1, 2 }) });
+
+                Assert.Equal(OperationProgressViewModel.CloseThreshold, progress.Progress);
+                Assert.Equal("100000", Row(od, 1, 0x6081, 0).ValueString);
             }
         }
 

@@ -37,6 +37,9 @@ namespace EvmenexEtherCAT.Tests
             dialog.IsAdd = true;
             foreach (var pid in new uint[] { 0x0281, 0x0283, 0x0281, 0x0481 })
                 Place(pid);
+            // A number without a drive shows no rows and leaves the list usable.
+            library.UpdateSlaveObjects(9, new SlaveVersion());
+            Assert.Empty(library.ObjectItems);
             AssertRows(0x0281, 0x0283, 0x0281, 0x0481);
 
             library.RemoveNode(library.SlaveNavigation[1]);

@@ -5,6 +5,7 @@ using Evmenex.EtherCAT.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace Evmenex.EtherCAT.Controller
 {
@@ -123,21 +124,21 @@ namespace Evmenex.EtherCAT.Controller
             {
                 ViewModel.MotionModes.Add("PT模式");
             }
-            // Indices follow the add order HM, PP, PV, PT and must match GetUserInputMotionMode.
-            // An unknown mode selects index 1, PP.
+            // The list holds only the supported modes, so a mode's index is its place in the list,
+            // as GetUserInputMotionMode reads it back. An unknown mode selects PP.
             int modeIndex;
             switch ((MotionSimulatorMode)pdoClient.ModesOfOperTx)
             {
                 case MotionSimulatorMode.HM:
-                    modeIndex = 0; break;
+                    modeIndex = ViewModel.MotionModes.IndexOf("HM模式"); break;
                 case MotionSimulatorMode.PP:
-                    modeIndex = 1; break;
+                    modeIndex = ViewModel.MotionModes.IndexOf("PP模式"); break;
                 case MotionSimulatorMode.PT:
-                    modeIndex = 3; break;
+                    modeIndex = ViewModel.MotionModes.IndexOf("PT模式"); break;
                 case MotionSimulatorMode.PV:
-                    modeIndex = 2; break;
+                    modeIndex = ViewModel.MotionModes.IndexOf("PV模式"); break;
                 default:
-                    modeIndex = 1; break;
+                    modeIndex = ViewModel.MotionModes.IndexOf("PP模式"); break;
             }
             ViewModel.ResetMode(modeIndex);
             // If left set, every later user mode change would be cancelled.
@@ -155,15 +156,15 @@ namespace Evmenex.EtherCAT.Controller
         /// <returns>所选的输入的控制律模式</returns>
         public MotionSimulatorMode GetUserInputMotionMode()
         {
-            switch (ViewModel.CurrentModeIndex)
+            switch (ViewModel.MotionModes.ElementAtOrDefault(ViewModel.CurrentModeIndex))
             {
-                case 0:
+                case "HM模式":
                     return MotionSimulatorMode.HM;
-                case 1:
+                case "PP模式":
                     return MotionSimulatorMode.PP;
-                case 2:
+                case "PV模式":
                     return MotionSimulatorMode.PV;
-                case 3:
+                case "PT模式":
                     return MotionSimulatorMode.PT;
                 default:
                     return MotionSimulatorMode.None;

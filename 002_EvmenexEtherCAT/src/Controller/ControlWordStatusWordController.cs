@@ -68,6 +68,9 @@ namespace Evmenex.EtherCAT.Controller
         {
             EnableRefreshStatue = true;
             dataMap.Clear();
+            // Reset like the other panels, so the next UpdateDevice fetches si for the new list.
+            CurrentSlaveNumber = 0;
+            CurrentSlaveAxis = 0;
             foreach (var device in devices)
             {
                 List<uint> keys = new List<uint>();

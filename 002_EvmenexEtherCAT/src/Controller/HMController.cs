@@ -659,8 +659,11 @@ namespace Evmenex.EtherCAT.Controller
         private void OnBackToZeroChanged(Object sender, PropertyChangedEventArgs e)
         {
             ViewModel.BackToZeroMethodNumber = GetBackToZeroNumber(ViewModel.HomeMethodParameter.Value);
-            // This handler does not check EnableValidate, so the value set during Upload is also
-            // written back to the drive.
+            // The value set during Upload only changes the diagram; it is not written back.
+            if (!ViewModel.EnableValidate)
+            {
+                return;
+            }
             OnTriggerHomeMethod();
         }
 

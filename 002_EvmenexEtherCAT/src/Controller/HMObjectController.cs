@@ -382,8 +382,8 @@ namespace Evmenex.EtherCAT.Controller
         public static string GetFullTitle(UserParameter param)
         {
             // A parameter named 回零方法 at 0x6098, subindex 0, prints "回零方法（6098-00h）：". The subindex
-            // is printed in decimal, so 0x0A shows as "10h".
-            return string.Format("{0}（{1:X4}-{2:D2}h）：", param.Name, param.Index.Index, param.Index.SubIndex);
+            // is printed in hex too, so 0x0A shows as "0Ah".
+            return string.Format("{0}（{1:X4}-{2:X2}h）：", param.Name, param.Index.Index, param.Index.SubIndex);
         }
     }
     /// <summary>

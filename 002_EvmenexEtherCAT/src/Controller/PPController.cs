@@ -215,7 +215,7 @@ namespace Evmenex.EtherCAT.Controller
         {
             SlaveData sd = dataMap[CurrentSlaveNumber];
             SlaveInformation si = ControllerUtil.GetSlaveInfo(sd);
-            uint index = Operation.CreateIndex(0x607E, 0x00, CurrentSlaveAxis);
+            uint index = Operation.CreateIndex(0x607E, 0x00, axis);
             if (si.ObjectDictionary.ContainsKey(index))
             {
                 sd.DataDictionary[index] = buffer;
@@ -241,7 +241,7 @@ namespace Evmenex.EtherCAT.Controller
         {
             SlaveData sd = dataMap[CurrentSlaveNumber];
             SlaveInformation si = ControllerUtil.GetSlaveInfo(sd);
-            uint indexFinal = Operation.CreateIndex(index, subIndex, CurrentSlaveAxis);
+            uint indexFinal = Operation.CreateIndex(index, subIndex, axis);
             if (si.ObjectDictionary.ContainsKey(indexFinal))
             {
                 sd.DataDictionary[indexFinal] = buffer;
@@ -389,7 +389,7 @@ namespace Evmenex.EtherCAT.Controller
             ViewModel.TerminateSpeedTitle = string.Format("终止速度（{0:X4}-00h）：", 0x6082 + 0x800 * axisIndex);
             ViewModel.EnmergencyStopDecelerationTitle = string.Format("急停减速度（{0:X4}-00h）：", 0x6085 + 0x800 * axisIndex);
             ViewModel.MinPositionLimitTitle = string.Format("最小位置限制（{0:X4}-01h）：", 0x607D + 0x800 * axisIndex);
-            ViewModel.MaxSpeedLimitTitle = string.Format("最大速度限制（{0:X4}-01h）：", 0x607F + 0x800 * axisIndex);
+            ViewModel.MaxSpeedLimitTitle = string.Format("最大速度限制（{0:X4}-00h）：", 0x607F + 0x800 * axisIndex);
             ViewModel.MaxPositionLimitTitle = string.Format("最大位置限制（{0:X4}-02h）：", 0x607D + 0x800 * axisIndex);
             ViewModel.MaxAccelerationLimitTitle = string.Format("最大加速度限制（{0:X4}-00h）：", 0x60C5 + 0x800 * axisIndex);
             ViewModel.MotorSpeedLimitTitle = string.Format("电机速度限制（{0:X4}-00h）：", 0x6080 + 0x800 * axisIndex);
@@ -471,6 +471,7 @@ namespace Evmenex.EtherCAT.Controller
                 SdoResponse ret = Model.UploadObjectEx(si.ObjectDictionary[pair.Key], CurrentSlaveNumber, pair.Value);
                 if (ret.IsWin32Error)
                 {
+                    ViewModel.EnableValidate = true;
                     return;
                 }
             }

@@ -151,7 +151,7 @@ namespace Evmenex.EtherCAT.Controller
         {
             var sd = this.dataMap[CurrentSlaveNumber];
             var info = ControllerUtil.GetSlaveInfo(sd);
-            var index = Operation.CreateIndex(0x607E, 0x00, CurrentSlaveAxis);
+            var index = Operation.CreateIndex(0x607E, 0x00, axis);
             if (info.ObjectDictionary.ContainsKey(index))
             {
                 sd.DataDictionary[index] = buffer;
@@ -175,7 +175,7 @@ namespace Evmenex.EtherCAT.Controller
         {
             var sd = this.dataMap[CurrentSlaveNumber];
             var info = ControllerUtil.GetSlaveInfo(sd);
-            var i = Operation.CreateIndex(index, subIndex, CurrentSlaveAxis);
+            var i = Operation.CreateIndex(index, subIndex, axis);
             if (info.ObjectDictionary.ContainsKey(i))
             {
                 sd.DataDictionary[i] = buffer;
@@ -365,6 +365,7 @@ namespace Evmenex.EtherCAT.Controller
                     var result = Model.UploadObjectEx(info.ObjectDictionary[kv.Key], CurrentSlaveNumber, kv.Value);
                     if (result.IsWin32Error)
                     {
+                        this.ViewModel.EnableValidate = true;
                         return;
                     }
                 }

@@ -298,11 +298,11 @@ namespace Evmenex.EtherCAT.Controller
             // The shown object number moves by 0x800 per axis. For example, target speed on axis 1
             // reads 0x60FF + 0x800 = 0x68FF, and on axis 2 it reads 0x70FF.
             ViewModel.TargetSpeedTitle = string.Format("目标速度（{0:X4}-00h）：", 0x60FF + 0x800 * axisIndex);
-            ViewModel.AccelerationTitle = string.Format("加速度（{0:X4}-01h）：", 0x6083 + 0x800 * axisIndex);
+            ViewModel.AccelerationTitle = string.Format("加速度（{0:X4}-00h）：", 0x6083 + 0x800 * axisIndex);
             ViewModel.DecelerationTitle = string.Format("减速度（{0:X4}-00h）：", 0x6084 + 0x800 * axisIndex);
             ViewModel.EnmergencyStopDecelerationTitle = string.Format("急停减速度（{0:X4}-00h）：", 0x6085 + 0x800 * axisIndex);
-            ViewModel.MaxAccelerationLimitTitle = string.Format("最大加速度限制（{0:X4}-01h）：", 0x60C5 + 0x800 * axisIndex);
-            ViewModel.MaxSpeedLimitTitle = string.Format("最大速度限制（{0:X4}-01h）：", 0x607F + 0x800 * axisIndex);
+            ViewModel.MaxAccelerationLimitTitle = string.Format("最大加速度限制（{0:X4}-00h）：", 0x60C5 + 0x800 * axisIndex);
+            ViewModel.MaxSpeedLimitTitle = string.Format("最大速度限制（{0:X4}-00h）：", 0x607F + 0x800 * axisIndex);
             ViewModel.MotorSpeedLimitTitle = string.Format("电机速度限制（{0:X4}-00h）：", 0x6080 + 0x800 * axisIndex);
             ViewModel.MaxDecelerationLimitTitle = string.Format("最大减速度限制（{0:X4}-00h）：", 0x60C6 + 0x800 * axisIndex);
             ViewModel.MotorRunningDirectionTitle = string.Format("电机运行方向（{0:X4}-00h）：", 0x607E + 0x800 * axisIndex);
@@ -370,7 +370,10 @@ namespace Evmenex.EtherCAT.Controller
             {
                 //如果读取出错，则退出
                 if (Model.UploadObjectEx(info.ObjectDictionary[item.Key], CurrentSlaveNumber, item.Value).IsWin32Error)
+                {
+                    ViewModel.EnableValidate = true;
                     return;
+                }
             }
             // The target speed comes from the cyclic PDO value, not from the uploaded dictionary.
             ViewModel.TargetSpeed = pdoClient.TargetVelocityTx.ToString();

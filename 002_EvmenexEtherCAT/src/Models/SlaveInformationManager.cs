@@ -165,9 +165,12 @@ namespace Evmenex.EtherCAT.Models
         /// <param name="slaveInfo">The slave info.</param>
         public void Add(SlaveInformation slaveInfo)
         {
-            // A duplicate key throws here. slaveProductCodeCache is not touched, so
-            // ContainProductCode and non-strict Contain only see products loaded by Reload.
+            // A duplicate key throws here. The product code joins the cache as in Reload.
             slaveInforamtionMap.Add(new SlaveKey(slaveInfo.ProductCode, slaveInfo.Version), slaveInfo);
+            if (!slaveProductCodeCache.Contains(slaveInfo.ProductCode))
+            {
+                slaveProductCodeCache.Add(slaveInfo.ProductCode);
+            }
         }
 
         /// <summary>

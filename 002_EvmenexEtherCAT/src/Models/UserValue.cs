@@ -90,7 +90,7 @@ namespace Evmenex.EtherCAT.Models
 
         public override string ToString()
         {
-            return _value.ToString();
+            return _value?.ToString() ?? string.Empty;
         }
 
         public UserValueType ValueType => yt;

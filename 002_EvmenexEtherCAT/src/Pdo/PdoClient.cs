@@ -436,16 +436,17 @@ namespace Evmenex.EtherCAT.Pdo
 
         /// <summary>
         /// Only arms the machine by setting its fields. The work happens on later Refresh passes.
-        /// Step and Timeout restart at 0, and Result goes back to None.
+        /// Step and Timeout restart at 0, and Result goes back to None. Action is set last, so the
+        /// timer thread never runs it with the previous step or argument.
         /// </summary>
         public void Run(int slaveNumber, ushort slaveAxis, PdoAction action, object param, Action<PdoStateMachine> callback)
         {
-            stateMachine[slaveNumber][slaveAxis].Action = action;
             stateMachine[slaveNumber][slaveAxis].Step = 0;
             stateMachine[slaveNumber][slaveAxis].Timeout = 0;
             stateMachine[slaveNumber][slaveAxis].Argument = param;
             stateMachine[slaveNumber][slaveAxis].Result = PdoActionResult.None;
             stateMachine[slaveNumber][slaveAxis].Callback = callback;
+            stateMachine[slaveNumber][slaveAxis].Action = action;
         }
 
         public static PdoClient Default = new PdoClient();

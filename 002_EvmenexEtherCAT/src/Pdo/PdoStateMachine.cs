@@ -156,8 +156,8 @@ namespace Evmenex.EtherCAT.Pdo
             switch (Step)
             {
                 case 0:
-                    // Succeeds when the drive is back at Ready to Switch On (the 0x0231 bits), not
-                    // at Switch On Disabled.
+                    // Succeeds when the drive is back at Ready to Switch On (the 0x0231 bits with
+                    // Switched On and Operation Enabled clear), not at Switch On Disabled.
                     state.SetControlWord(axisIndex, 0x06);//disable power
                     Step = 1;
                     break;
@@ -165,7 +165,7 @@ namespace Evmenex.EtherCAT.Pdo
                     {
                         var su = state.GetStatusWord(axisIndex);
                         //9 Remote, 5 Quick Stop, 4 Voltage Enabled, 0 Ready to Switch On
-                        if ((su & 0x0231) == 0x0231)
+                        if ((su & 0x0237) == 0x0231)
                         {
                             Step = 2;
                         }

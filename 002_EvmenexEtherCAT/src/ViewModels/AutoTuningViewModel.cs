@@ -212,11 +212,14 @@ namespace Evmenex.EtherCAT.ViewModels
         {
             GotoStep(_step - 1);
             // Going back from the operation step restores the parameters and disables the drive
-            // before the range step is shown again.
+            // before the range step is shown again, and polls the position for jogging again.
             _autoTuning.Restore();
             EnableMotion(false);
             _timer.Stop();
             _timer.Elapsed -= OnRefreshOperation;
+            _timer.Elapsed += OnJogRun;
+            _timer.Interval = 50;
+            _timer.Start();
         }
 
         private void OnResultPrevious(object sender, EventArgs e)
@@ -314,6 +317,7 @@ namespace Evmenex.EtherCAT.ViewModels
             _timer.Start();
 
             //进度条初始状态
+            Operation.IsRuning = true;
             Operation.IsPrevEnable = false;
             Operation.IsNextEnable = true;
             Operation.StartTime = DateTime.Now;

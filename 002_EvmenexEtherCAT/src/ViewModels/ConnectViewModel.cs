@@ -201,6 +201,7 @@ namespace Evmenex.EtherCAT.ViewModels
             {
                 pvm.HasError = true;
                 pvm.Error = "网络扫描失败!";
+                pvm.Close();
             }
             finally
             {

@@ -866,7 +866,8 @@ namespace Evmenex.EtherCAT.ViewModels
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            foreach (var slvm in Slaves)
+            // A copy is walked, since Initialize may refill the list on the UI thread meanwhile.
+            foreach (var slvm in Slaves.ToArray())
             {
                 SlaveStatusManager.Default.Refresh();
                 slvm.StatusCode = SlaveStatusManager.Default.GetSlaveStatus(slvm.Number);//手动事件

@@ -374,7 +374,7 @@ namespace Evmenex.EtherCAT.ViewModels
             {
                 for (int i = 0; i < axisCount; i++)
                 {
-                    var child = new TreeNode<ObjectIndexViewModel>(new ObjectIndexViewModel($"轴{i + 1}", (0x6000 + range * i), 0x5FF + range * i, number));
+                    var child = new TreeNode<ObjectIndexViewModel>(new ObjectIndexViewModel($"轴{i + 1}", (0x6000 + range * i), 0x5FF, number));
                     node.Children.Add(child);
                 }
             }

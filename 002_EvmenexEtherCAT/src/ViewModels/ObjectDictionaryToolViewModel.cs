@@ -406,7 +406,7 @@ namespace Evmenex.EtherCAT.ViewModels
             switch (this.DataType)
             {
                 case 0:
-                    if (byte.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var byteTmp))
+                    if (byte.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var byteTmp))
                     {
                         // Without the guard, OnDecValueChanged would reformat HexValue while it is
                         // being typed, for example turning "0x00ff" into "0xFF".
@@ -419,7 +419,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 case 1:
                     // HexNumber parses signed types as two's complement at their width: "FF" gives
                     // -1 and "80" gives -128. Three or more digits fail.
-                    if (sbyte.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var sbyteTmp))
+                    if (sbyte.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var sbyteTmp))
                     {
                         this.enableUpdate = false;
                         this.DecValue = sbyteTmp.ToString();
@@ -428,7 +428,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 2:
-                    if (ushort.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var ushortTmp))
+                    if (ushort.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var ushortTmp))
                     {
                         this.enableUpdate = false;
                         this.DecValue = ushortTmp.ToString();
@@ -438,7 +438,7 @@ namespace Evmenex.EtherCAT.ViewModels
 
                 case 3:
                     // "FFFF" parses to -1.
-                    if (Int16.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var short16Tmp))
+                    if (Int16.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var short16Tmp))
                     {
                         this.enableUpdate = false;
                         this.DecValue = short16Tmp.ToString();
@@ -447,7 +447,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 4:
-                    if (uint.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var uintTmp))
+                    if (uint.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var uintTmp))
                     {
                         this.enableUpdate = false;
                         this.DecValue = uintTmp.ToString();
@@ -456,7 +456,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 5:
-                    if (int.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var int32Tmp))
+                    if (int.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var int32Tmp))
                     {
                         this.enableUpdate = false;
                         this.DecValue = int32Tmp.ToString();
@@ -665,7 +665,7 @@ namespace Evmenex.EtherCAT.ViewModels
             switch (dataType)
             {
                 case 0:
-                    if (byte.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var byteTmp))
+                    if (byte.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var byteTmp))
                     {
                         // Cleared so bytes above the type's width are zero.
                         Array.Clear(this.buffer, 0, this.buffer.Length);
@@ -679,7 +679,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 1:
-                    if (sbyte.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var sbyteTmp))
+                    if (sbyte.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var sbyteTmp))
                     {
                         Array.Clear(this.buffer, 0, this.buffer.Length);
                         // The cast keeps the two's complement bits, so -1 is stored as 0xFF.
@@ -693,7 +693,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 2:
-                    if (ushort.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var ushortTmp))
+                    if (ushort.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var ushortTmp))
                     {
                         Array.Clear(this.buffer, 0, this.buffer.Length);
                         this.buffer[0] = (byte)ushortTmp;
@@ -707,7 +707,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 3:
-                    if (Int16.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var short16Tmp))
+                    if (Int16.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var short16Tmp))
                     {
                         Array.Clear(this.buffer, 0, this.buffer.Length);
                         this.buffer[0] = (byte)short16Tmp;
@@ -721,7 +721,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 4:
-                    if (uint.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var uintTmp))
+                    if (uint.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var uintTmp))
                     {
                         Array.Clear(this.buffer, 0, this.buffer.Length);
                         this.buffer[0] = (byte)uintTmp;
@@ -737,7 +737,7 @@ namespace Evmenex.EtherCAT.ViewModels
                     break;
 
                 case 5:
-                    if (int.TryParse(this.HexValue.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber, null, out var int32Tmp))
+                    if (int.TryParse(StripHexPrefix(this.HexValue), System.Globalization.NumberStyles.HexNumber, null, out var int32Tmp))
                     {
                         Array.Clear(this.buffer, 0, this.buffer.Length);
                         this.buffer[0] = (byte)int32Tmp;

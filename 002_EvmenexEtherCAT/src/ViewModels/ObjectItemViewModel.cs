@@ -397,6 +397,10 @@ namespace Evmenex.EtherCAT.ViewModels
                         // "0x1F" in a hex entry and "31" in a decimal one, and "+5" becomes "5".
                         long value = Convert.ToInt64(EditValueString, radix);
                         string format = Item.NumberStyle == NumberStyles.HexNumber ? "0x{0:X}" : "{0:D}";
+                        // A negative value in a hex entry shows as the two's complement of the
+                        // entry's width, so INT -5 becomes "0xFFFB".
+                        if (value < 0 && Item.NumberStyle == NumberStyles.HexNumber)
+                            value &= (1L << (8 * Item.Length)) - 1;
                         EditValueString = string.Format(format, value);
                     }
                 }

@@ -287,9 +287,8 @@ namespace Evmenex.EtherCAT.ViewModels
             }
             else
             {
-                // Unlike the filtered overload, which clears the collection, this sets ObjectItems
-                // to null.
-                ObjectItems = null;
+                // As in the filtered overload, the collection is cleared and kept.
+                ObjectItems.Clear();
             }
         }
 

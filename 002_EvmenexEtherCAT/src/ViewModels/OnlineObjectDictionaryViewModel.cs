@@ -873,6 +873,11 @@ namespace Evmenex.EtherCAT.ViewModels
                 }
 
                 int number = devices[i].Number;
+                // Drives without data were not restored either, as in RestoreParameter.
+                if (!dataMap.ContainsKey(number))
+                {
+                    continue;
+                }
                 progressVM.Detail = SlaveNavigation[number - 1].Item.Title;
 
                 SlaveData data = dataMap[number];
@@ -939,7 +944,7 @@ namespace Evmenex.EtherCAT.ViewModels
         {
             if (!dataMap.ContainsKey(slaveNumber))
             {
-                ObjectItems = null;
+                ObjectItems.Clear();
                 return;
             }
 

@@ -118,10 +118,11 @@ namespace Evmenex.EtherCAT.Views
                 image.EndInit();
                 this.backToZeroDiagram.Source = image;
             }
-            catch (InvalidOperationException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is System.IO.IOException)
             {
-                // On InvalidOperationException, Source is not assigned and the previous diagram
-                // stays. The method number is logged as the message.
+                // When the diagram can't be loaded (no image for this method number), Source is
+                // not assigned and the previous diagram stays. The method number is logged as the
+                // message.
                 Trace.WriteLine(this.viewModel.HMVM.BackToZeroMethodNumber, "文件未找到");
             }
         }

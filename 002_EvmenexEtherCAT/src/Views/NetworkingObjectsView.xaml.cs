@@ -88,10 +88,11 @@ namespace Evmenex.EtherCAT.Views
             var foe = new LayoutDocument() { ContentId = "4", Title = "固件升级" };
             foe.Closing += (s, e) =>
             {
-                // The close is cancelled while a firmware operation is running.
+                // The close is cancelled while a firmware operation is running, and the lock is
+                // kept until the document really closes.
                 e.Cancel = !viewModel.FOEVM.IsOperationEnable;
 
-                _locker.Unlock();
+                if (!e.Cancel) _locker.Unlock();
             };
 
             // Views are built only when first shown, so no view exists for a function the user
@@ -657,8 +658,10 @@ namespace Evmenex.EtherCAT.Views
                 Trace.TraceInformation($"Close Document {_locker.LockId}");
 
                 // Closing the locking document lets its Closed or Closing handler release the lock
-                // before the caller takes it.
+                // before the caller takes it. A document that refuses to close keeps the lock, and
+                // the caller aborts.
                 viewController.GetDocument(_locker.LockId.ToString()).Close();
+                return _locker.IsLock;
             }
             
 

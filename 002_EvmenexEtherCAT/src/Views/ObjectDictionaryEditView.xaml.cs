@@ -237,7 +237,7 @@ namespace Evmenex.EtherCAT.Views
                 if (model != null)
                     viewModel.SelectObjectItem(model);
                 // Restarts the key-jump search after a checkbox change.
-                previousIndex = 0;
+                previousIndex = -1;
             }
 
         }
@@ -262,7 +262,8 @@ namespace Evmenex.EtherCAT.Views
             {
                 if (e.Key != previousKey)
                 {
-                    previousIndex = 0;
+                    // -1, so a fresh search can find row 0.
+                    previousIndex = -1;
                     previousKey = e.Key;
                 }
 
