@@ -109,13 +109,15 @@ namespace EvmenexEtherCAT.Tests
                 var progress = new OperationProgressViewModel("恢复出厂");
                 typeof(OnlineObjectDictionaryViewModel).GetField("progressVM", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(od, progress);
                 program.Parent.DeviceManager.SelectDevice(1).WriteUInt32(0x6081, 0, 5);
+                Upload(od, 1);
 
                 // The worker that 恢复出厂 starts for the drives chosen in its dialog.
                 typeof(OnlineObjectDictionaryViewModel).GetMethod("RestoreDriver", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(od, new object[] { program.Parent.DeviceManager.SelectDevices(new[] { 1, 2 }) });
 
                 Assert.Equal(OperationProgressViewModel.CloseThreshold, progress.Progress);
-                Assert.Equal("100000", Row(od, 1, 0x6081, 0).ValueString);
+                var row = Row(od, 1, 0x6081, 0);
+                Assert.Equal(100000u, BitConverter.ToUInt32(row.Data.DataDictionary[Operation.CreateIndex(0x6081, 0)], 0));
             }
         }
 
