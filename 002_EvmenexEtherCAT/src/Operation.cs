@@ -1564,8 +1564,7 @@ namespace Evmenex.EtherCAT
         public static int GetSeriesType(uint pid)
         {
             // Bit 7 of the low byte and bit 7 of the next byte select the series. For example, pid
-            // 0x8012 gives 1, 0x0012 gives 2, and 0x0085 gives 3. With both bits set the result is
-            // -1.
+            // 0x8012 gives 1, 0x0012 gives 2, 0x8085 gives 3 and 0x0085 gives 4.
             var b2 = (byte)((pid & 0xFF00) >> 8);
             var b1 = (byte)(pid & 0xFF);
 
@@ -1576,9 +1575,9 @@ namespace Evmenex.EtherCAT
                 return 2;//SSI
             }
 
-            if ((b2 & 0x80) == 0) //2-4轴
+            if ((b1 & 0x80) != 0) //2-4轴
             {
-                if ((b1 & 0x80) != 0)
+                if ((b2 & 0x80) != 0)
                     return 3;//BISS
                 return 4;//SSI
             }

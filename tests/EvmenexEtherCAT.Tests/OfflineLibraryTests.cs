@@ -13,8 +13,8 @@ namespace EvmenexEtherCAT.Tests
             SlaveInformationManager.Default.Reload();
             var library = new OfflineObjectDictionaryViewModel();
             var dialog = library.DeviceEditVM;
-            // The drives are picked from the dialog's list under the 高压伺服驱动器 series.
-            dialog.SeriesIndex = 3;
+            // The drives are picked from the dialog's list under the 低压伺服驱动器 series.
+            dialog.SeriesIndex = 4;
             var servos = dialog.SlavesVM.Where(dialog.Filter).ToList();
             void Place(uint pid)
             {
