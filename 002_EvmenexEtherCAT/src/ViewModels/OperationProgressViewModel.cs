@@ -158,11 +158,21 @@ namespace Evmenex.EtherCAT.ViewModels
                 return;
             }
 
-            // The task is never awaited, so exceptions in the action do not reach the caller. The
-            // constructors that take no action pass null, and Invoke throws inside the task.
+            // The task is never awaited, so an exception in the action (or a null action from the
+            // constructors that take none) is reported through HasError and Error, and the view
+            // is closed.
             _task = Task.Run(() =>
             {
-                _taskAction.Invoke(this);
+                try
+                {
+                    _taskAction.Invoke(this);
+                }
+                catch (Exception ex)
+                {
+                    HasError = true;
+                    Error = ex.Message;
+                    Close();
+                }
             });
         }
 
