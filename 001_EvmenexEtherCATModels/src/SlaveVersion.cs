@@ -67,7 +67,7 @@ namespace Evmenex.EtherCAT.Models
 
             SlaveVersion target = obj as SlaveVersion;
 
-            return target != null ? Equals(target) : false;
+            return target != null && Equals(target);
         }
 
         public override int GetHashCode()
@@ -80,9 +80,7 @@ namespace Evmenex.EtherCAT.Models
         /// </summary>
         public static SlaveVersion Parse( string value )
         {
-            char[] separator = new char[] { '-' };
-
-            string[] versions = value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+            string[] versions = value.Split('-', StringSplitOptions.RemoveEmptyEntries);
 
             // Empty parts are dropped first, so "3--5" counts as two parts and "3-" as one, which
             // throws.
@@ -93,27 +91,26 @@ namespace Evmenex.EtherCAT.Models
 
             // A part that is not a number leaves its value at 0 rather than throwing.
             int.TryParse(versions[0], out int driverVersion);
-            int.TryParse(versions[1], out int fpgaVersion);
-            int commVersion = 0;
+            int.TryParse(versions[1], out int commVersion);
+            int fpgaVersion = 0;
 
             if (versions.Length > 2 )
             {
-                if( !int.TryParse(versions[2], out commVersion))
+                if( !int.TryParse(versions[2], out fpgaVersion))
                 {
-                    commVersion = -1;
+                    fpgaVersion = -1;
                 }
             }
             else
             {
                 // With only two parts the third value becomes -1, which is how Parse marks a
                 // missing part.
-                commVersion = -1; //不存储通讯版本
+                fpgaVersion = -1; //不存储FPGA版本
             }
 
-            // Text order is driver-comm-fpga, so the third part goes to FPGAVersion and the second
-            // to CommVersion. For example, "3-5-7" gives DriverVersion 3, CommVersion 5,
-            // FPGAVersion 7, and ToString writes it back as "3-5-7".
-            return new SlaveVersion(driverVersion, commVersion, fpgaVersion);
+            // Text order is driver-comm-fpga. For example, "3-5-7" gives DriverVersion 3,
+            // CommVersion 5, FPGAVersion 7, and ToString writes it back as "3-5-7".
+            return new SlaveVersion(driverVersion, fpgaVersion, commVersion);
         }
 
 
