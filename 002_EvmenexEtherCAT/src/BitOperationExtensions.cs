@@ -54,7 +54,7 @@ namespace Evmenex.EtherCAT
         /// <param name="value">short值</param>
         public static byte GetLoByte(this short value)
         {
-            return (byte)((int)value & 0xff);
+            return (byte)(value & 0xff);
         }
         /// <summary>
         /// 获取short的高字节

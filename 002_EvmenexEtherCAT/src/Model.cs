@@ -18,9 +18,8 @@ namespace Evmenex.EtherCAT
     {
         public static SdoResponse UploadObjectEx(this SlaveObject item, int slaveNumber, byte[] buffer)
         {
-            int length;
             // The byte count reported by the read is discarded, and only the response is returned.
-            return Operation.SdoReadEx(slaveNumber, item.Index, item.SubIndex, buffer, out length);
+            return Operation.SdoReadEx(slaveNumber, item.Index, item.SubIndex, buffer, out _);
         }
         public static SdoResponse DownloadObjectEx(this SlaveObject item, int slaveNumber, byte[] buffer)
         {
@@ -52,7 +51,7 @@ namespace Evmenex.EtherCAT
                         sbyte min = Convert.ToSByte(item.Minimum, _base);
                         // Comparing as long makes a value outside the type's range fail the check
                         // instead of overflowing.
-                        result = !(sb < (long)min || sb > (long)max);
+                        result = !(sb < min || sb > max);
                     }
                     break;
                 case "BOOL":
@@ -61,7 +60,7 @@ namespace Evmenex.EtherCAT
                         long ub = Convert.ToInt64(value, fromBase);
                         byte max = Convert.ToByte(item.Maximum, _base);
                         byte min = Convert.ToByte(item.Minimum, _base);
-                        result = !(ub < (long)min || ub > (long)max);
+                        result = !(ub < min || ub > max);
                     }
                     break;
                 case "INT":
@@ -70,7 +69,7 @@ namespace Evmenex.EtherCAT
                         if (fromBase == 16 && sw <= ushort.MaxValue) sw = (short)sw;
                         short max = Convert.ToInt16(item.Maximum, _base);
                         short min = Convert.ToInt16(item.Minimum, _base);
-                        result = !(sw < (long)min || sw > (long)max);
+                        result = !(sw < min || sw > max);
                     }
                     break;
                 case "UINT":
@@ -78,7 +77,7 @@ namespace Evmenex.EtherCAT
                         long uw = Convert.ToInt64(value, fromBase);
                         ushort max = Convert.ToUInt16(item.Maximum, _base);
                         ushort min = Convert.ToUInt16(item.Minimum, _base);
-                        result = !(uw < (long)min || uw > (long)max);
+                        result = !(uw < min || uw > max);
                     }
                     break;
                 case "DINT":
@@ -87,7 +86,7 @@ namespace Evmenex.EtherCAT
                         if (fromBase == 16 && sd <= uint.MaxValue) sd = (int)sd;
                         int max = Convert.ToInt32(item.Maximum, _base);
                         int min = Convert.ToInt32(item.Minimum, _base);
-                        result = !(sd < (long)min || sd > (long)max);
+                        result = !(sd < min || sd > max);
                     }
                     break;
                 case "UDINT":
@@ -95,7 +94,7 @@ namespace Evmenex.EtherCAT
                         long ud = Convert.ToInt64(value, fromBase);
                         uint max = Convert.ToUInt32(item.Maximum, _base);
                         uint min = Convert.ToUInt32(item.Minimum, _base);
-                        result = !(ud < (long)min || ud > (long)max);
+                        result = !(ud < min || ud > max);
                     }
                     break;
                 default:
@@ -239,7 +238,6 @@ namespace Evmenex.EtherCAT
         public static string GetValueString(this ObjectItem item)
         {
             byte[] buffer = item.Value;
-            int length = item.Length;
             string type = item.DataType;
             string ret = string.Empty;
             if (buffer == null)
@@ -307,7 +305,6 @@ namespace Evmenex.EtherCAT
         /// </summary>
         public static string GetValueString(this SlaveObject item, byte[] buffer, NumberStyles numberStyle = NumberStyles.Number)
         {
-            int length = item.Length;
             string type = item.DataType;
             string ret = string.Empty;
             // Hex output uses the value's own width, so negatives show as two's complement: SINT
@@ -594,7 +591,7 @@ namespace Evmenex.EtherCAT
                 case "SINT":
                 case "BOOL":
                 case "USINT":
-                    buffer[0] = (byte)((UInt64)(buffer[0] & nmask) | (UInt64)(value ? mask : 0));
+                    buffer[0] = (byte)((buffer[0] & nmask) | (value ? mask : 0));
                     break;
                 case "INT":
                 case "UINT":
@@ -602,7 +599,7 @@ namespace Evmenex.EtherCAT
                         UInt64 tmp = BitConverter.ToUInt16(buffer, 0);
                         // & binds tighter than |, so the masked bits are cleared before the new
                         // ones are ORed in.
-                        tmp = tmp & nmask | (value ? mask : (UInt64)0);
+                        tmp = tmp & nmask | (value ? mask : 0);
                         buffer[0] = (byte)(tmp & 0xFF);
                         buffer[1] = (byte)((tmp >> 8) & 0xFF);
                     }
@@ -611,7 +608,7 @@ namespace Evmenex.EtherCAT
                 case "UDINT":
                     {
                         UInt64 tmp = BitConverter.ToUInt32(buffer, 0);
-                        tmp = tmp & nmask | (value ? mask : (UInt64)0);
+                        tmp = tmp & nmask | (value ? mask : 0);
                         buffer[0] = (byte)(tmp & 0xFF);
                         buffer[1] = (byte)((tmp >> 8) & 0xFF);
                         buffer[2] = (byte)((tmp >> 16) & 0xFF);
@@ -643,7 +640,7 @@ namespace Evmenex.EtherCAT
                     break;
                 case "BOOL":
                 case "USINT":
-                    value = (int)buffer[0];
+                    value = buffer[0];
                     break;
                 case "INT":
                     value = BitConverter.ToInt16(buffer, 0);

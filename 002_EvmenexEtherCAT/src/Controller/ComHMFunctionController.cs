@@ -44,10 +44,10 @@ namespace Evmenex.EtherCAT.Controller
             String name = "Value";
             // The weak event manager only forwards changes of the property named "Value"; other
             // property changes are ignored.
-            PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)vm.FunctionOptionParameter, OnTriggerFunctionOptionParameter, name);
+            PropertyChangedEventManager.AddHandler(vm.FunctionOptionParameter, OnTriggerFunctionOptionParameter, name);
             for (int i = 0; i < vm.FunctionOptions.Count; i++)
             {
-                PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)vm.FunctionOptions[i], OnTriggerFunctionOption, name);
+                PropertyChangedEventManager.AddHandler(vm.FunctionOptions[i], OnTriggerFunctionOption, name);
             }
 
             _options = new List<BitParameter>()

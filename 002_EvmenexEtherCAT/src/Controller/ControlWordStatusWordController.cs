@@ -109,7 +109,7 @@ namespace Evmenex.EtherCAT.Controller
                         var sd = dataMap[CurrentSlaveNumber];
                         uint key;
                         // 位置偏差
-                        key = Operation.CreateIndex(0x60F4, (byte)0, CurrentSlaveAxis);
+                        key = Operation.CreateIndex(0x60F4, 0, CurrentSlaveAxis);
                         // Objects that the slave information does not define are skipped and keep
                         // their last shown value.
                         if (si.ObjectDictionary.ContainsKey(key))
@@ -120,7 +120,7 @@ namespace Evmenex.EtherCAT.Controller
                             Thread.Sleep(2);
                         }
                         // 位置命令值
-                        key = Operation.CreateIndex(0x6062, (byte)0, CurrentSlaveAxis);
+                        key = Operation.CreateIndex(0x6062, 0, CurrentSlaveAxis);
                         if (si.ObjectDictionary.ContainsKey(key))
                         {
                             Model.UploadObjectEx(si.ObjectDictionary[key], CurrentSlaveNumber, sd.DataDictionary[key]);
@@ -128,7 +128,7 @@ namespace Evmenex.EtherCAT.Controller
                             Thread.Sleep(2);
                         }
                         // 速度命令值
-                        key = Operation.CreateIndex(0x606B, (byte)0, CurrentSlaveAxis);
+                        key = Operation.CreateIndex(0x606B, 0, CurrentSlaveAxis);
                         if (si.ObjectDictionary.ContainsKey(key))
                         {
                             Model.UploadObjectEx(si.ObjectDictionary[key], CurrentSlaveNumber, sd.DataDictionary[key]);
@@ -136,7 +136,7 @@ namespace Evmenex.EtherCAT.Controller
                             Thread.Sleep(2);
                         }
                         // 扭矩命令值
-                        key = Operation.CreateIndex(0x6074, (byte)0, CurrentSlaveAxis);
+                        key = Operation.CreateIndex(0x6074, 0, CurrentSlaveAxis);
                         if (si.ObjectDictionary.ContainsKey(key))
                         {
                             Model.UploadObjectEx(si.ObjectDictionary[key], CurrentSlaveNumber, sd.DataDictionary[key]);

@@ -39,10 +39,10 @@ namespace Evmenex.EtherCAT.Controller
             this.hmvm.FunctionOptionVM = vm;
 
             String name = "Value";
-            PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)vm.FunctionOptionParameter, OnTriggerFunctionOptionParameter, name);
+            PropertyChangedEventManager.AddHandler(vm.FunctionOptionParameter, OnTriggerFunctionOptionParameter, name);
             for (int i = 0; i < vm.FunctionOptions.Count; i++)
             {
-                PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)vm.FunctionOptions[i], OnTriggerFunctionOption, name);
+                PropertyChangedEventManager.AddHandler(vm.FunctionOptions[i], OnTriggerFunctionOption, name);
             }
 
             // Bit numbers address the stored option word. Each entry takes one view-model row, so

@@ -77,12 +77,12 @@ namespace Evmenex.EtherCAT.Controller
 
             String name = "Value";
             PropertyChangedEventManager.AddHandler(
-                (INotifyPropertyChanged)ViewModel.HomeMethodParameter,
+                ViewModel.HomeMethodParameter,
                 OnBackToZeroChanged, name);
             for (int i = 0; i < ViewModel.MotionParameters.Count; i++)
             {
                 PropertyChangedEventManager.AddHandler(
-                    (INotifyPropertyChanged)ViewModel.MotionParameters[i],
+                    ViewModel.MotionParameters[i],
                     OnTriggerMotionParameter, name);
                 // Turns on the PropertyValidating hook, so a value that fails
                 // OnValidateMotionParameter is cancelled before Value changes.
@@ -93,18 +93,18 @@ namespace Evmenex.EtherCAT.Controller
             for (int i = 0; i < ViewModel.LimitParameters.Count; i++)
             {
                 PropertyChangedEventManager.AddHandler(
-                    (INotifyPropertyChanged)ViewModel.LimitParameters[i],
+                    ViewModel.LimitParameters[i],
                     OnTriggerLimitParameter, name);
                 ViewModel.LimitParameters[i].EnableValidate = true;
                 ViewModel.LimitParameters[i].PropertyValidating += OnValidateLimitParameter;
             }
 
             PropertyChangedEventManager.AddHandler(
-                (INotifyPropertyChanged)ViewModel.DirectionParameter,
+                ViewModel.DirectionParameter,
                 OnTriggerDirectionParameter, name);
 
             PropertyChangedEventManager.AddHandler(
-                (INotifyPropertyChanged)ViewModel.ZWidthParameter,
+                ViewModel.ZWidthParameter,
                 OnTriggerZWidthParameter, name);
         }
 
@@ -143,8 +143,6 @@ namespace Evmenex.EtherCAT.Controller
         {
             /** 如果发送方是本身不更新 */
             if (sender == this) return;
-            /** 捕获当前轴 */
-            UInt16 axis = CurrentSlaveAxis;
             /** UpdateMotionParameters */
             SlaveIndex index = new SlaveIndex(e.Index, e.SubIndex);
 

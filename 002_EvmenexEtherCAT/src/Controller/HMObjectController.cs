@@ -111,7 +111,6 @@ namespace Evmenex.EtherCAT.Controller
                 return;
             }
             var obj = _device.Info.ObjectDictionary[key];
-            var type = Model.GetUserValueType(obj);
             // Adding the same index and subindex again replaces the earlier entry. The value stays
             // 0 until Upload reads the device.
             _parameterMap[key] = new UserParameter

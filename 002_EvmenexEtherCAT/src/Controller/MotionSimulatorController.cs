@@ -321,7 +321,7 @@ namespace Evmenex.EtherCAT.Controller
 
             int number = cd.Number;
             // Single-axis devices always use axis 0, whatever the node's Axis.
-            ushort axis = (int)ViewModel.DeviceTreeVM.CurrentDevice.Type == (int)DeviceType.Driver ? (ushort)0 : cd.Axis;
+            ushort axis = ViewModel.DeviceTreeVM.CurrentDevice.Type == DeviceType.Driver ? (ushort)0 : cd.Axis;
             // The PDO client switches before the panels, since cmController.UpdateDevice reads its
             // mode of operation to pick the list entry.
             pdoClient.UpdateDevice(number, axis);

@@ -522,10 +522,9 @@ namespace Evmenex.EtherCAT.Device
         public virtual DeviceSeries ReadDeviceSeries()
         {
             byte[] buf = new byte[4];
-            int len;
             // The response is not checked. A failed read leaves buf all zero, which ends as
             // Unknown.
-            ReadEx(0x1018, 0x02, buf, out len);
+            ReadEx(0x1018, 0x02, buf, out _);
 
             int type = BitConverter.ToInt32(buf, 0);
             // Values above 0x10000 are Unknown. Bits are tested in the order 0x8000, 0x100, 0x80,

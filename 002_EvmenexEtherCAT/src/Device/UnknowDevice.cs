@@ -27,9 +27,9 @@ namespace Evmenex.EtherCAT.Device
         /// Writing the family's fixed signature to save entry 0x1010, subindex 1, triggers the
         /// save.
         /// </summary>
-        public override bool SaveParameter() => Write(0x1010, 1, (uint)0x65766173).Success;
+        public override bool SaveParameter() => Write(0x1010, 1, 0x65766173).Success;
 
-        public override bool RestoreParameter() => Write(0x1011, 1, (uint)0x64616F6C).Success;
+        public override bool RestoreParameter() => Write(0x1011, 1, 0x64616F6C).Success;
     }
 
     public class GmdDevice : EtherCATDevice
@@ -41,8 +41,8 @@ namespace Evmenex.EtherCAT.Device
         /// <summary>
         /// Same entry as Rs232Device, but this family expects a different signature value.
         /// </summary>
-        public override bool SaveParameter() => Write(0x1010, 1, (uint)0x73617665).Success;
+        public override bool SaveParameter() => Write(0x1010, 1, 0x73617665).Success;
 
-        public override bool RestoreParameter() => Write(0x1011, 1, (uint)0x6C6F6164).Success;
+        public override bool RestoreParameter() => Write(0x1011, 1, 0x6C6F6164).Success;
     }
 }

@@ -20,7 +20,7 @@ namespace Evmenex.EtherCAT.Models
         /// </summary>
         public uint GetUintCode()
         {
-            return (uint)Index << 16 | (uint)SubIndex;
+            return (uint)Index << 16 | SubIndex;
         }
     }
 }

@@ -385,7 +385,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 quotient++;
             // Held as a double so that the division in Timer_Elapsed yields a fraction between 0
             // and 1 rather than integer 0.
-            totalPacket = (ushort)quotient;
+            totalPacket = quotient;
             foePackets.Clear();
             InvokeFOEBegin();
             // The transfer runs on a pool thread, so this call returns right after FOEBegin; the

@@ -289,7 +289,6 @@ namespace Evmenex.EtherCAT.ViewModels
             }
 
             int id = this.SelectedSlave.Number;
-            string name = this.SelectedSlave.Name;
             EtherCATDevice device = this.deviceManager.SelectDevice(id);
             if (device == null)
             {

@@ -40,8 +40,7 @@ namespace Evmenex.EtherCAT.ViewModels
         /// </summary>
         public int Read(ushort index, byte subindex)
         {
-            int value = 0;
-            _device.ReadInt32(index, subindex, out value);
+            _device.ReadInt32(index, subindex, out int value);
             return value;
         }
     }
