@@ -1804,9 +1804,9 @@ namespace Evmenex.EtherCAT
                 return false;
             }
 
-            var flag = true;
+            var accepted = true;
 
-            var full = false;
+            var canImport = false;
 
             foreach (var key in doc1.Data.Keys)
             {
@@ -1814,44 +1814,40 @@ namespace Evmenex.EtherCAT
                 {
                     if (doc0.Data[key].ProductCode == doc1.Data[key].ProductCode)
                     {
-                        if (doc0.Data[key].Version == doc1.Data[key].Version)
+                        if (doc0.Data[key].Version != doc1.Data[key].Version)
                         {
-                            flag = flag;
-                        }
-                        else
-                        {
-                            flag = false;
+                            accepted = false;
                             // A version-only difference keeps import possible. The user's choice
                             // in the dialog then decides the result.
-                            full = true;
+                            canImport = true;
                         }
                     }
                     else
                     {
                         // A product code mismatch or a missing slave stops the scan, and import is
                         // not offered.
-                        flag = false;
-                        full = false;
+                        accepted = false;
+                        canImport = false;
                         break;
                     }
                 }
                 else
                 {
-                    flag = false;
-                    full = false;
+                    accepted = false;
+                    canImport = false;
                     break;
                 }
             }
 
-            if (!flag)
+            if (!accepted)
             {
                 var viewModel = CreateCompareNetwormVM(doc0, doc1);
 
-                viewModel.EnableImport = full;
+                viewModel.EnableImport = canImport;
 
-                flag = CompareNetworkDialog(viewModel);
+                accepted = CompareNetworkDialog(viewModel);
             }
-            return flag;
+            return accepted;
         }
 
         public static bool OpenFileDialog(out string path)
