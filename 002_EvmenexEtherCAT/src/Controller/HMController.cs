@@ -234,9 +234,9 @@ namespace Evmenex.EtherCAT.Controller
             this.CurrentSlaveAxis = axis;
             // The object controller must exist before the function controller is built from it.
             // Upload must fill the values before the command state and titles are refreshed.
-            var facotry = new HMFactory();
-            objController = facotry.CreateObjectController(device, axis);
-            funcController = facotry.CreateFunctionController(device, ViewModel, objController);
+            var factory = new HMFactory();
+            objController = factory.CreateObjectController(device, axis);
+            funcController = factory.CreateFunctionController(device, ViewModel, objController);
             Upload();
             UpdateCommandStatus();
             RefreshParameterTitle();
@@ -311,22 +311,22 @@ namespace Evmenex.EtherCAT.Controller
                 /** 运行状态 */
                 if (modesOfOperDispRx == 6)
                 {
-                    // Status word bits: 1024 is bit 10 and 4096 is bit 12, so 5120 tests both. Bit
-                    // 10 alone means not started, bit 10 clear means homing, and both set means
-                    // complete. Example: 0x1437 & 0x1400 = 0x1400, so homing is complete.
-                    if ((statusWordRx & 5120) == 1024)
+                    // Status word bits: 0x400 is bit 10 and 0x1000 is bit 12, so 0x1400 tests
+                    // both. Bit 10 alone means not started, bit 10 clear means homing, and both
+                    // set means complete. Example: 0x1437 & 0x1400 = 0x1400, so homing is complete.
+                    if ((statusWordRx & 0x1400) == 0x400)
                     {
                         ViewModel.BackToZeroStatus = "未启动";
                     }
-                    else if ((statusWordRx & 1024) == 0)
+                    else if ((statusWordRx & 0x400) == 0)
                     {
                         ViewModel.BackToZeroStatus = "回零中";
                     }
-                    else if ((statusWordRx & 5120) == 5120)
+                    else if ((statusWordRx & 0x1400) == 0x1400)
                     {
                         ViewModel.BackToZeroStatus = "回零完成";
                     }
-                    else if ((statusWordRx & 8192) == 8192)
+                    else if ((statusWordRx & 0x2000) == 0x2000)
                     {
                         ViewModel.BackToZeroStatus = "回零错误";
                     }
@@ -336,12 +336,12 @@ namespace Evmenex.EtherCAT.Controller
                     ViewModel.BackToZeroStatus = string.Empty;
                 }
 
-                // Bit 12 (4096) is homing complete and bit 13 (8192) is homing error. Outside mode
-                // 6 these flags are cleared below.
+                // Bit 12 (0x1000) is homing complete and bit 13 (0x2000) is homing error. Outside
+                // mode 6 these flags are cleared below.
                 ViewModel.ArriveTagitValue = pdoClient.IsArriveTarget();
 
-                ViewModel.BackToZeroComplete = (statusWordRx & 4096) == 4096;
-                ViewModel.BackToZeroFault = (statusWordRx & 8192) == 8192;
+                ViewModel.BackToZeroComplete = (statusWordRx & 0x1000) == 0x1000;
+                ViewModel.BackToZeroFault = (statusWordRx & 0x2000) == 0x2000;
             }
             else
             {
@@ -351,8 +351,8 @@ namespace Evmenex.EtherCAT.Controller
                 ViewModel.BackToZeroStatus = string.Empty;
             }
 
-            // Bit 11 (2048, internal limit) and bit 3 (8, fault) are read in any mode.
-            ViewModel.InternalLimit = (statusWordRx & 2048) == 2048;
+            // Bit 11 (0x800, internal limit) and bit 3 (8, fault) are read in any mode.
+            ViewModel.InternalLimit = (statusWordRx & 0x800) == 0x800;
             ViewModel.Fault = (statusWordRx & 8) == 8;
 
             // Direction can be edited only while the drive is not enabled.
