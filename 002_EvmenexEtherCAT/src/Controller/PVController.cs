@@ -310,20 +310,20 @@ namespace Evmenex.EtherCAT.Controller
         
         public void UpdateControlStatus()
         {
-            uint statuswWord = pdoClient.StatusWordRx;
+            uint statusWord = pdoClient.StatusWordRx;
             // The target-reached bit (0x400) counts only while the displayed mode of operation is
             // 3. In any other mode the flag is forced to false.
             if (pdoClient.ModesOfOperDispRx == 3)
             {
-                ViewModel.ArrivalTarget = (statuswWord & 0x400) == 0x400;
+                ViewModel.ArrivalTarget = (statusWord & 0x400) == 0x400;
             }
             else
             {
                 ViewModel.ArrivalTarget = false;
             }
             ViewModel.CommandSpeedIsZero = pdoClient.IsCommandTargetZero();
-            ViewModel.InternalLimit = (statuswWord & 0x800) == 0x800;
-            ViewModel.Fault = (statuswWord & 0x8) == 0x8;
+            ViewModel.InternalLimit = (statusWord & 0x800) == 0x800;
+            ViewModel.Fault = (statusWord & 0x8) == 0x8;
             // The direction can be edited only while the drive does not report enabled.
             ViewModel.IsMotorRunningDirectionEnable = !pdoClient.IsEnable();
         }

@@ -189,12 +189,12 @@ namespace Evmenex.EtherCAT.Models
         {
             // Yields the first description of each product code, in dictionary enumeration order,
             // so each product appears once.
-            var pces = new List<uint>();
+            var productCodes = new List<uint>();
             foreach (var item in slaveInforamtionMap.Values)
             {
-                if (!pces.Contains(item.ProductCode))
+                if (!productCodes.Contains(item.ProductCode))
                 {
-                    pces.Add(item.ProductCode);
+                    productCodes.Add(item.ProductCode);
                     yield return item;
                 }
             }

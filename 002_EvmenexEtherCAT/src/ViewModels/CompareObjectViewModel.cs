@@ -259,9 +259,9 @@ namespace Evmenex.EtherCAT.ViewModels {
                 SlaveObject object1 = SlaveInformationManager.Default.GetInfo(s0.PID, s0.Version).ObjectDictionary[key0];
                 // Radix used to read the Default string: 16 for a HexNumber object, 10 for any
                 // other style.
-                int xunit = object1.NumberStyle == System.Globalization.NumberStyles.HexNumber ? 16 : 10;
+                int radix = object1.NumberStyle == System.Globalization.NumberStyles.HexNumber ? 16 : 10;
                 if (((!object1.IsCom() && !object1.Is402()) || AppUser.Default.IsAdmin()) &&
-                    !Model.CompareValueString(object1, object1.Default, slaveData0.DataDictionary[key0], xunit)) {
+                    !Model.CompareValueString(object1, object1.Default, slaveData0.DataDictionary[key0], radix)) {
                     ObjectItems1.Add(new ObjectItemCompareViewModel() {
                         Number = number++,
                         Index = object1.Index,

@@ -243,18 +243,18 @@ namespace Evmenex.EtherCAT.ViewModels
 
                 // The product code is not configured at all, so the configured-version column is
                 // marked as absent.
-                var Versioninfo1 = Slaves.Where(s => s.PID != 0xFFFF && !SlaveInformationManager.Default.ContainProductCode(s.PID))
+                var unknownProducts = Slaves.Where(s => s.PID != Operation.InvalidPID && !SlaveInformationManager.Default.ContainProductCode(s.PID))
                    .Select(s => new DeviceVersionViewModel(s.Number, s.Name, s.Version.ToString(), "不存在"));
 
-                Message.AddRange(Versioninfo1);
+                Message.AddRange(unknownProducts);
 
                 // The product is known but this version is not, so the column shows what GetInfo
                 // returns for that product. The ContainProductCode test keeps this list disjoint
                 // from the first, so each slave appears at most once.
-                var Versioninfo2 = Slaves.Where(s => s.PID != 0xFFFF && !SlaveInformationManager.Default.ContainVersion(s.PID, s.Version) && SlaveInformationManager.Default.ContainProductCode(s.PID))
+                var unknownVersions = Slaves.Where(s => s.PID != Operation.InvalidPID && !SlaveInformationManager.Default.ContainVersion(s.PID, s.Version) && SlaveInformationManager.Default.ContainProductCode(s.PID))
                        .Select(s => new DeviceVersionViewModel(s.Number, s.Name, s.Version.ToString(), SlaveInformationManager.Default.GetInfo(s.PID, s.Version).Version.ToString()));
 
-                Message.AddRange(Versioninfo2);
+                Message.AddRange(unknownVersions);
                 if (Message.Count > 0)
                 {
                     Operation.DeviceVersionDialog(Message);
@@ -310,7 +310,7 @@ namespace Evmenex.EtherCAT.ViewModels
         {
             // Slaves for which ReadVid does not return 0x4321 get PID 0xFFFF and version 0.0.0.
             // The last argument is true for every slave that is not a configured product.
-            if (Operation.ReadVid(slaveNumber) == 0x4321)
+            if (Operation.ReadVid(slaveNumber) == Operation.ValidVID)
             {
                 UInt32 pid = Operation.ReadPid(slaveNumber);
                 if (SlaveInformationManager.Default.ContainProductCode(pid))
@@ -332,7 +332,7 @@ namespace Evmenex.EtherCAT.ViewModels
             }
             else
             {
-                return new SlaveViewModel(slaveNumber, "未知设备", 0xFFFF, new SlaveVersion(0, 0, 0), true);
+                return new SlaveViewModel(slaveNumber, "未知设备", Operation.InvalidPID, new SlaveVersion(0, 0, 0), true);
             }
         }
 

@@ -732,7 +732,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 // under the same lock.
                 packets = Marshal.AllocHGlobal(2);
                 Marshal.WriteInt16(packets, 0);
-                lock (lockheart)
+                lock (foePacketsLock)
                 {
                     // foePackets is keyed by slave number, so it holds at most one counter per
                     // slave, and Add throws if that number is already present.
@@ -849,7 +849,7 @@ namespace Evmenex.EtherCAT.ViewModels
             }
             finally
             {
-                lock (lockheart)
+                lock (foePacketsLock)
                 {
                     Marshal.FreeHGlobal(foePackets[vm.Number]);
                     foePackets.Remove(vm.Number);
@@ -859,7 +859,7 @@ namespace Evmenex.EtherCAT.ViewModels
         private readonly System.Timers.Timer timer;
         private double totalPacket;
         readonly Dictionary<int, IntPtr> foePackets = new Dictionary<int, IntPtr>();
-        readonly object lockheart = new object();
+        readonly object foePacketsLock = new object();
         /// <summary>
         /// Runs every 100 ms on a pool thread once Initialize has started the timer. It refreshes
         /// state for every listed slave, but progress only for slaves with a transfer in flight.
@@ -874,7 +874,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 slvm.Status = Operation.GetStatusString(slvm.StatusCode);//手动事件
                 // Takes the same lock as UpdateSlave, so a counter cannot be freed between the key
                 // check and the read.
-                lock (lockheart)
+                lock (foePacketsLock)
                 {
                     if (foePackets.ContainsKey(slvm.Number))
                     {

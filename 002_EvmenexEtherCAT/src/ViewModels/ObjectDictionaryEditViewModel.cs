@@ -185,7 +185,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 var node = new TreeNode<ObjectIndexViewModel>(new ObjectIndexViewModel($"{slave.Name}_{slave.Number}", 0, 0, slave.Number));
                 // GetInfo is called only after Contain succeeds. A PID of 65535, or an unknown PID
                 // and version pair, leaves the slave node without children.
-                if (slave.PID != 65535 && SlaveInformationManager.Default.Contain(slave.PID, slave.Version))
+                if (slave.PID != Operation.InvalidPID && SlaveInformationManager.Default.Contain(slave.PID, slave.Version))
                     this.InitializeNavigation(node, SlaveInformationManager.Default.GetInfo(slave.PID, slave.Version), slave.Number);
 
                 this.SlaveNavigation.Add(node);
@@ -198,7 +198,7 @@ namespace Evmenex.EtherCAT.ViewModels
         public virtual void AddNavigationNode(string name, uint pid, int number, SlaveVersion version)
         {
             var node = new TreeNode<ObjectIndexViewModel>(new ObjectIndexViewModel($"{name}_{number}", 0, 0, number));
-            if (pid != 65535 && SlaveInformationManager.Default.Contain(pid, version))
+            if (pid != Operation.InvalidPID && SlaveInformationManager.Default.Contain(pid, version))
                 this.InitializeNavigation(node, SlaveInformationManager.Default.GetInfo(pid, version), number);
 
             this.SlaveNavigation.Add(node);
@@ -210,7 +210,7 @@ namespace Evmenex.EtherCAT.ViewModels
         public virtual void InsertNavigationNode(string name, uint pid, int number, SlaveVersion version)
         {
             var node = new TreeNode<ObjectIndexViewModel>(new ObjectIndexViewModel($"{name}_{number}", 0, 0, number));
-            if (pid != 65535 && SlaveInformationManager.Default.Contain(pid, version))
+            if (pid != Operation.InvalidPID && SlaveInformationManager.Default.Contain(pid, version))
                 this.InitializeNavigation(node, SlaveInformationManager.Default.GetInfo(pid, version), number);
 
             // Insert throws ArgumentOutOfRangeException unless number - 1 lies between 0 and the

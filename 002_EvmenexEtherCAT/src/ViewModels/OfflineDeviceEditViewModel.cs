@@ -260,7 +260,7 @@ namespace Evmenex.EtherCAT.ViewModels
             {
                 SlavesVM.Add(new OfflineDeviceViewModel(-1, info.Name, info.ProductCode, info.Version, info.Group, false));
             }
-            SlavesVM.Add(new OfflineDeviceViewModel(-1, "未知设备", 65535u, new SlaveVersion(0, 0, 0), new SlaveGroup("未知设备", "未知设备"), false));
+            SlavesVM.Add(new OfflineDeviceViewModel(-1, "未知设备", Operation.InvalidPID, new SlaveVersion(0, 0, 0), new SlaveGroup("未知设备", "未知设备"), false));
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 return true;
 
             // Devices with product code 65535 are shown only under the unknown series at index 5.
-            if (vm.PID == 65535)
+            if (vm.PID == Operation.InvalidPID)
                 return SeriesIndex == 5;
 
             return Operation.GetSeriesType(vm.PID) == SeriesIndex;
@@ -319,14 +319,14 @@ namespace Evmenex.EtherCAT.ViewModels
             Versions.Clear();
             // The unknown device has no version list of its own, so it offers only its own
             // version.
-            if (SelectedSlave.PID == 65535)
+            if (SelectedSlave.PID == Operation.InvalidPID)
             {
                 Versions.Add(SelectedSlave.Version);
             }
             else
             {
-                var verions = SlaveInformationManager.Default.GetVersions(SelectedSlave.PID);
-                Operation.Append(Versions, verions);
+                var versions = SlaveInformationManager.Default.GetVersions(SelectedSlave.PID);
+                Operation.Append(Versions, versions);
             }
             // The last version in the list is preselected. When the list is empty, Version keeps
             // its previous value.

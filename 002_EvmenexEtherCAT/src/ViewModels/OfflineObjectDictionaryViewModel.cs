@@ -176,7 +176,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 {
                     // A gap in the saved numbers becomes a placeholder. The 65535 code tells
                     // AddNavigationNode not to create data for it.
-                    base.AddNavigationNode("未知设备", 65535u, i, new SlaveVersion(0, 0, 0));
+                    base.AddNavigationNode("未知设备", Operation.InvalidPID, i, new SlaveVersion(0, 0, 0));
                 }
             }
 
@@ -396,7 +396,7 @@ namespace Evmenex.EtherCAT.ViewModels
         {
             base.AddNavigationNode(name, pid, number, version);
             // Placeholder nodes (65535) get a menu but no data.
-            if (pid != 65535u)
+            if (pid != Operation.InvalidPID)
             {
                 SlaveInformation info = SlaveInformationManager.Default.GetInfo(pid, version);
                 SlaveData data = info.CreateData();
@@ -459,7 +459,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 }
             }
             // Number is free in dataMap only after the shift above.
-            if (pid != 65535u)
+            if (pid != Operation.InvalidPID)
             {
                 SlaveInformation info = SlaveInformationManager.Default.GetInfo(pid, version);
                 SlaveData data = info.CreateData();

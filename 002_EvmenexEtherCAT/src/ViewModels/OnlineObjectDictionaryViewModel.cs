@@ -91,7 +91,7 @@ namespace Evmenex.EtherCAT.ViewModels
             {
                 // Slaves with PID 0xFFFF get no dataMap entry, so the checks below treat them as
                 // invalid.
-                if (slavevm.PID != 0xFFFF)
+                if (slavevm.PID != Operation.InvalidPID)
                 {
                     SlaveInformation info = SlaveInformationManager.Default.GetInfo(slavevm.PID, slavevm.Version);
                     if (info != null)
@@ -258,7 +258,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 SdoResponse response = Model.UploadObjectEx(item, data.Number, buf);
                 statusItems.Add(new UploadStatus(data.Number, item, response));
                 index = index + 1;
-                vm.Progress = index / total; ;
+                vm.Progress = index / total;
             }
         }
 
@@ -462,7 +462,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 uint key = index.GetUintCode();
                 byte[] oldBuff = oi.Data.DataDictionary[key];
                 // "---" marks an object with no edit, so the value currently shown is sent again.
-                string valueString = oi.EditValueString == "---" ? oi.ValueString : oi.EditValueString;
+                string valueString = oi.EditValueString == ObjectItemViewModel.DefaultEditValueString ? oi.ValueString : oi.EditValueString;
                 // TryConvert parses the text into oldBuff, which is the array held in the slave's
                 // DataDictionary. The SDO write therefore sends the edited value, and that same
                 // array is the newBuff the second pass compares against.
@@ -806,7 +806,7 @@ namespace Evmenex.EtherCAT.ViewModels
 
                 DownloadDeviceData(data, progressVM, objectStatusVM);
 
-                progressVM.Progress = 1.0490000000000002;
+                progressVM.Progress = OperationProgressViewModel.CloseThreshold - 0.001;
                 // Waits 200 ms after each slave before the next one starts.
                 Thread.Sleep(200);
             }

@@ -12,6 +12,7 @@ using System.Windows.Media;
 using AvalonDock.Layout;
 using Fluent;
 using Evmenex.EtherCAT;
+using Evmenex.EtherCAT.Controller;
 using Evmenex.EtherCAT.Models;
 using Evmenex.EtherCAT.ViewModels;
 using MessageBox = System.Windows.MessageBox;
@@ -120,8 +121,8 @@ namespace Evmenex.EtherCAT.Views
             viewController.Register(foe, foeView);
 
             // Auto-tuning is registered by id with a factory that receives its view model, not as
-            // a fixed lazy view. Its document is looked up by id "3" after Initialize.
-            viewController.Register("3", (m) =>
+            // a fixed lazy view. Its document is looked up by the same id after Initialize.
+            viewController.Register(MultiDeviceAutoTuningController.Id.ToString(), (m) =>
             {
                 return new AutoTuningView(m as MultiDeviceAutoTuningViewModel);
             });
@@ -322,10 +323,10 @@ namespace Evmenex.EtherCAT.Views
             viewModel.MultiAutoTuningController.Initialize(viewModel.ConnectVM.SelectedNetwork, viewModel.DeviceManager.GetEvmeNexDevice());
 
             // 防止运动模拟和自整定同时开启
-            _locker.Lock(3);
+            _locker.Lock(MultiDeviceAutoTuningController.Id);
 
             //页面被关闭
-            viewController.GetDocument("3").Closed += (s,t) =>
+            viewController.GetDocument(MultiDeviceAutoTuningController.Id.ToString()).Closed += (s,t) =>
             {
                 _locker.Unlock();
             };

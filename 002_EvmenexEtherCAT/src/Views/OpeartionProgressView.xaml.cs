@@ -48,9 +48,9 @@ namespace Evmenex.EtherCAT.Views
 
         private void OnClosing(object sender, CancelEventArgs e)
         {
-            // Progress below 1.05 counts as unfinished. Closing then issues cancel when allowed,
+            // Progress below CloseThreshold counts as unfinished. Closing then issues cancel when allowed,
             // and the window still closes because e.Cancel is never set.
-            if (viewModel.Progress < 1.05 && viewModel.IsCancelEnable)
+            if (viewModel.Progress < OperationProgressViewModel.CloseThreshold && viewModel.IsCancelEnable)
                 viewModel.CancelCommand.Execute(null);
         }
     }
