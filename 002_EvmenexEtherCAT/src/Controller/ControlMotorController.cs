@@ -182,7 +182,7 @@ namespace Evmenex.EtherCAT.Controller
                 return;
             }
 
-            ViewModel.CurrentMode = (MotionSimulatorMode)pdoClient.ModesOfOperDispRx; ;
+            ViewModel.CurrentMode = (MotionSimulatorMode)pdoClient.ModesOfOperDispRx;
             ViewModel.SlaveMode = Operation.GetStatusString(SlaveStatusManager.Default.GetSlaveStatus(CurrentSlaveNumber));
             ViewModel.AxisState = ReadAxisState();
             // While enabled, switching is allowed only once motion settles: HM and PP when the

@@ -36,12 +36,12 @@ namespace Evmenex.EtherCAT.Controller
         /// <summary>
         /// 到达标志位
         /// </summary>
-        bool arriveTargitFlag;
+        bool arriveTargetFlag;
 
         /// <summary>
         /// 未达到目标位置标志位
         /// </summary>
-        bool unArriveTargitFlag;
+        bool unArriveTargetFlag;
 
         /// <summary>
         /// 回零控制服务
@@ -306,10 +306,10 @@ namespace Evmenex.EtherCAT.Controller
             UInt16 statusWordRx = pdoClient.StatusWordRx;
 
             /** 如果PDO的接收运行模式为6，回零模式 */
-            if (pdoClient.ModesOfOperDispRx == 6)
+            if ((MotionSimulatorMode)pdoClient.ModesOfOperDispRx == MotionSimulatorMode.HM)
             {
                 /** 运行状态 */
-                if (modesOfOperDispRx == 6)
+                if ((MotionSimulatorMode)modesOfOperDispRx == MotionSimulatorMode.HM)
                 {
                     // Status word bits: 0x400 is bit 10 and 0x1000 is bit 12, so 0x1400 tests
                     // both. Bit 10 alone means not started, bit 10 clear means homing, and both
@@ -361,27 +361,27 @@ namespace Evmenex.EtherCAT.Controller
             /** 回零到达位置的标记位 */
             if (ViewModel.ArriveTagitValue)
             {
-                if (!this.arriveTargitFlag)
+                if (!this.arriveTargetFlag)
                 {
                     ViewDispatcher.BegingInvoke(() =>
                     {
                         this.ViewModel.BackToZeroCommand.RaiseCanExecuteChanged();
                     });
-                    this.arriveTargitFlag = true;
+                    this.arriveTargetFlag = true;
                 }
-                this.unArriveTargitFlag = false;
+                this.unArriveTargetFlag = false;
             }
             else
             {
-                if (!this.unArriveTargitFlag)
+                if (!this.unArriveTargetFlag)
                 {
                     ViewDispatcher.BegingInvoke(() =>
                     {
                         this.ViewModel.BackToZeroCommand.RaiseCanExecuteChanged();
                     });
-                    this.unArriveTargitFlag = true;
+                    this.unArriveTargetFlag = true;
                 }
-                this.arriveTargitFlag = false;
+                this.arriveTargetFlag = false;
             }
         }
 
@@ -392,8 +392,8 @@ namespace Evmenex.EtherCAT.Controller
         {
             // Commands follow the commanded mode (ModesOfOperTx), while the status above follows
             // the displayed mode.
-            IsCommandEnable = pdoClient.ModesOfOperTx == 6;
-            ViewModel.IsSelected = pdoClient.ModesOfOperTx == 6;
+            IsCommandEnable = (MotionSimulatorMode)pdoClient.ModesOfOperTx == MotionSimulatorMode.HM;
+            ViewModel.IsSelected = (MotionSimulatorMode)pdoClient.ModesOfOperTx == MotionSimulatorMode.HM;
             ViewModel.BackToZeroCommand.RaiseCanExecuteChanged();
             ViewModel.DownloadCommand.RaiseCanExecuteChanged();
             ViewModel.SaveCommand.RaiseCanExecuteChanged();
@@ -536,9 +536,9 @@ namespace Evmenex.EtherCAT.Controller
                 {
                     var csv = CSVParser.Parse(line, ',');
                     // Each row is "number,name"; Int32.Parse throws on a non-numeric number field.
-                    var Value = csv.GetField<int>(0, (s) => Int32.Parse(s));
-                    var Name = csv.GetField(1);
-                    list.Add(new UserOption(Value, Name));
+                    var value = csv.GetField<int>(0, (s) => Int32.Parse(s));
+                    var name = csv.GetField(1);
+                    list.Add(new UserOption(value, name));
                 }
             }
             return list;
@@ -672,13 +672,13 @@ namespace Evmenex.EtherCAT.Controller
                 return;
             }
 
-            var limit = (UserParameterViewModel<String>)sender;
-            var index = ViewModel.MotionParameters.IndexOf(limit);
+            var motion = (UserParameterViewModel<String>)sender;
+            var index = ViewModel.MotionParameters.IndexOf(motion);
             if (index == -1) return;
 
-            var limits = objController.GetMotionParameters();
-            if (index >= limits.Count) return;
-            var p = limits[index];
+            var motions = objController.GetMotionParameters();
+            if (index >= motions.Count) return;
+            var p = motions[index];
 
             // Cancels the edit when the text is out of range for the object; the old value stays
             // in the view.

@@ -200,10 +200,10 @@ namespace Evmenex.EtherCAT.Controller
         public virtual void Upload()
         {
             //设置-回零方法
-            var fm = GetHomeMethodParameter();
+            var param = GetHomeMethodParameter();
             // Upload runs in a fixed order: method, motion, limits, direction, function option, Z
             // width. Z width is the only item allowed to be null, since some families have none.
-            fm.Value = Read(fm.Object);
+            param.Value = Read(param.Object);
             //设置-运动参数
             foreach (var item in GetMotionParameters())
             {
@@ -215,16 +215,16 @@ namespace Evmenex.EtherCAT.Controller
                 item.Value = Read(item.Object);
             }
             //设置-回零方向
-            fm = GetDirectionParameter();
-            fm.Value = Read(fm.Object);
+            param = GetDirectionParameter();
+            param.Value = Read(param.Object);
             //设置-功能项
-            fm = GetFunctionOptionParameter();
-            fm.Value = Read(fm.Object);
+            param = GetFunctionOptionParameter();
+            param.Value = Read(param.Object);
             //读取Z宽度
-            fm = GetZWidthParameter();
-            if (fm != null)
+            param = GetZWidthParameter();
+            if (param != null)
             {
-                fm.Value = Read(fm.Object);
+                param.Value = Read(param.Object);
             }
         }
         /// <summary>
@@ -241,9 +241,9 @@ namespace Evmenex.EtherCAT.Controller
         public virtual void Download()
         {
             //设置-回零方法
-            var fm = GetHomeMethodParameter();
+            var param = GetHomeMethodParameter();
             // Runs in the same order as Upload, with the same rule that only Z width may be null.
-            Write(fm.Object, fm.Value);
+            Write(param.Object, param.Value);
             //设置-运动参数
             foreach (var item in GetMotionParameters())
             {
@@ -255,16 +255,16 @@ namespace Evmenex.EtherCAT.Controller
                 Write(item.Object, item.Value);
             }
             //设置-回零方向
-            fm = GetDirectionParameter();
-            Write(fm.Object, fm.Value);
+            param = GetDirectionParameter();
+            Write(param.Object, param.Value);
             //设置-功能项
-            fm = GetFunctionOptionParameter();
-            Write(fm.Object, fm.Value);
+            param = GetFunctionOptionParameter();
+            Write(param.Object, param.Value);
             //设置-Z宽度
-            fm = GetZWidthParameter();
-            if (fm != null)
+            param = GetZWidthParameter();
+            if (param != null)
             {
-                Write(fm.Object, fm.Value);
+                Write(param.Object, param.Value);
             }
         }
         /// <summary>

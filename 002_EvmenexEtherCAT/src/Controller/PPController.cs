@@ -407,7 +407,7 @@ namespace Evmenex.EtherCAT.Controller
 
             // Bits 12 and 13 are only read while the drive reports mode 1. In any other mode both
             // flags are cleared so that no stale state is shown.
-            if (pdoClient.ModesOfOperDispRx == 1)
+            if ((MotionSimulatorMode)pdoClient.ModesOfOperDispRx == MotionSimulatorMode.PP)
             {
                 ViewModel.PositionResponse = (statusWord & 0x1000) == 0x1000;
                 ViewModel.PositionOffsetTooBig = (statusWord & 0x2000) == 0x2000;
@@ -431,7 +431,7 @@ namespace Evmenex.EtherCAT.Controller
         /// </summary>
         public void UpdateCommandStatus()
         {
-            IsCommandEnable = pdoClient.ModesOfOperDispRx == 1;
+            IsCommandEnable = (MotionSimulatorMode)pdoClient.ModesOfOperDispRx == MotionSimulatorMode.PP;
 
             ViewModel.IsSelected = IsCommandEnable;
             ViewModel.LocateCommand.RaiseCanExecuteChanged();

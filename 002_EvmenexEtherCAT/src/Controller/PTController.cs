@@ -305,7 +305,7 @@ namespace Evmenex.EtherCAT.Controller
             var status = this.pdoClient.StatusWordRx;
             // Target reached (status bit 10, 0x0400) is shown only while the displayed mode is 4,
             // profile torque in CiA 402. In any other mode it reads false.
-            if (this.pdoClient.ModesOfOperDispRx == 0x04) {
+            if ((MotionSimulatorMode)this.pdoClient.ModesOfOperDispRx == MotionSimulatorMode.PT) {
                 this.ViewModel.ArrivalTarget = (status & 0x0400) == 0x0400;
             } else {
                 this.ViewModel.ArrivalTarget = false;
@@ -325,8 +325,8 @@ namespace Evmenex.EtherCAT.Controller
         {
             // Commands follow the requested mode (ModesOfOperTx), not the displayed one. Locate
             // also requires the drive to be enabled.
-            this.IsCommandEnable = this.pdoClient.ModesOfOperTx == 4;
-            this.ViewModel.IsSelected = this.pdoClient.ModesOfOperTx == 4;
+            this.IsCommandEnable = (MotionSimulatorMode)this.pdoClient.ModesOfOperTx == MotionSimulatorMode.PT;
+            this.ViewModel.IsSelected = (MotionSimulatorMode)this.pdoClient.ModesOfOperTx == MotionSimulatorMode.PT;
             this.ViewModel.LocateCommand.RaiseCanExecuteChanged();
             this.ViewModel.DownloadCommand.RaiseCanExecuteChanged();
             this.ViewModel.SaveCommand.RaiseCanExecuteChanged();

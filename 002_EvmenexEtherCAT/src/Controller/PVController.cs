@@ -313,7 +313,7 @@ namespace Evmenex.EtherCAT.Controller
             uint statusWord = pdoClient.StatusWordRx;
             // The target-reached bit (0x400) counts only while the displayed mode of operation is
             // 3. In any other mode the flag is forced to false.
-            if (pdoClient.ModesOfOperDispRx == 3)
+            if ((MotionSimulatorMode)pdoClient.ModesOfOperDispRx == MotionSimulatorMode.PV)
             {
                 ViewModel.ArrivalTarget = (statusWord & 0x400) == 0x400;
             }
@@ -331,8 +331,8 @@ namespace Evmenex.EtherCAT.Controller
         {
             // Commands are allowed only when the requested mode of operation is 3. IsSelected
             // follows the same test.
-            IsCommandEnable = pdoClient.ModesOfOperTx == 3;
-            ViewModel.IsSelected = pdoClient.ModesOfOperTx == 3;
+            IsCommandEnable = (MotionSimulatorMode)pdoClient.ModesOfOperTx == MotionSimulatorMode.PV;
+            ViewModel.IsSelected = (MotionSimulatorMode)pdoClient.ModesOfOperTx == MotionSimulatorMode.PV;
             ViewModel.RunCommand.RaiseCanExecuteChanged();
             ViewModel.CWCommand.RaiseCanExecuteChanged();
             ViewModel.CCWCommand.RaiseCanExecuteChanged();

@@ -328,23 +328,23 @@ namespace Evmenex.EtherCAT.Models
                            select s.Version;
 
             SlaveVersion targetVer = null;
-            int tempResult = int.MaxValue;
+            int minDistance = int.MaxValue;
 
             // Picks the stored version with the smallest DriverVersion distance, and the first one
             // enumerated wins a tie. Example: stored 10 and 14, asked for 13, gives 14.
             foreach (var ver in versions)
             {
                 var abs = Math.Abs(ver.DriverVersion - version.DriverVersion);
-                if (abs < tempResult)
+                if (abs < minDistance)
                 {
-                    tempResult = abs;
+                    minDistance = abs;
                     targetVer = ver;
                 }
             }
 
-            // tempResult is still int.MaxValue only when the product code has no stored version at
+            // minDistance is still int.MaxValue only when the product code has no stored version at
             // all.
-            if (tempResult == int.MaxValue)
+            if (minDistance == int.MaxValue)
             {
                 return null;
             }

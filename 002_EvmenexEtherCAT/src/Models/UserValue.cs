@@ -11,58 +11,58 @@ namespace Evmenex.EtherCAT.Models
         public UserValue(string value)
         {
             _value = value;
-            yt = UserValueType.String;
+            _valueType = UserValueType.String;
         }
 
         public UserValue(double value)
         {
             _value = value;
-            yt = UserValueType.Double;
+            _valueType = UserValueType.Double;
         }
 
         public UserValue(bool value)
         {
             _value = value;
-            yt = UserValueType.Bool;
+            _valueType = UserValueType.Bool;
         }
 
         public UserValue(Byte value)
         {
             _value = value;
-            yt = UserValueType.Byte;
+            _valueType = UserValueType.Byte;
         }
 
         public UserValue(SByte value)
         {
             _value = value;
-            yt = UserValueType.SByte;
+            _valueType = UserValueType.SByte;
         }
 
         public UserValue(UInt16 value)
         {
             _value = value;
-            yt = UserValueType.UShort;
+            _valueType = UserValueType.UShort;
         }
 
         public UserValue(Int16 value)
         {
             _value = value;
-            yt = UserValueType.Short;
+            _valueType = UserValueType.Short;
         }
 
         public UserValue(UInt32 value)
         {
             _value = value;
-            yt = UserValueType.Uint;
+            _valueType = UserValueType.Uint;
         }
 
         public UserValue(Int32 value)
         {
             _value = value;
-            yt = UserValueType.Int;
+            _valueType = UserValueType.Int;
         }
 
-        readonly UserValueType yt;
+        readonly UserValueType _valueType;
 
         readonly object _value;
 
@@ -93,7 +93,7 @@ namespace Evmenex.EtherCAT.Models
             return _value?.ToString() ?? string.Empty;
         }
 
-        public UserValueType ValueType => yt;
+        public UserValueType ValueType => _valueType;
 
         /// <summary>
         /// Only a leading "0x" or "0X" marks hex. A sign or space before it means the text is

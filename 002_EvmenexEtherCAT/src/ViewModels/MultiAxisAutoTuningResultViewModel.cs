@@ -72,7 +72,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 {
                     return;
                 }
-                SetProperty(ref _save, value); ;
+                SetProperty(ref _save, value);
             }
         }
 

@@ -26,8 +26,8 @@ namespace Evmenex.EtherCAT.ViewModels
         private Progress<ObjectStatusViewModel> _uploadProgress;
         private Progress<int> _refreshNotify;
         private OperationProgressViewModel progressVM;
-        private CopyObjectViewModel cvm;
-        private CompareObjectViewModel civm;
+        private CopyObjectViewModel copyVM;
+        private CompareObjectViewModel compareVM;
         /// <summary>
         /// Stays -1 until a slave has been shown through the filtered UpdateSlaveObjects.
         /// </summary>
@@ -61,24 +61,24 @@ namespace Evmenex.EtherCAT.ViewModels
 
         public CopyObjectViewModel CopyVM
         {
-            get { return cvm; }
+            get { return copyVM; }
             set
             {
-                if (Equals(cvm, value))
+                if (Equals(copyVM, value))
                     return;
-                cvm = value;
+                copyVM = value;
                 OnPropertyChanged(nameof(CopyVM));
             }
         }
 
         public CompareObjectViewModel CompareVM
         {
-            get { return civm; }
+            get { return compareVM; }
             set
             {
-                if (Equals(civm, value))
+                if (Equals(compareVM, value))
                     return;
-                civm = value;
+                compareVM = value;
                 OnPropertyChanged(nameof(CompareVM));
             }
         }
