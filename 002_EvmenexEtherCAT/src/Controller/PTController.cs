@@ -217,28 +217,28 @@ namespace Evmenex.EtherCAT.Controller
             this.IsCommandEnable = false;
             foreach (var device in devices)
             {
-                List<uint> indics = new List<uint>();
+                List<uint> indices = new List<uint>();
                 for (var index = 0; index < device.Info.AxisCount; index++)
                 {
                     // This fixes which objects are cached for each axis. Upload, Download and the
                     // refresh handlers look up only these keys.
-                    indics.Add(Operation.CreateIndex(0x6041, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x6071, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x6087, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x6085, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x6072, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x607F, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x6073, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x6080, 0x00, index));
-                    indics.Add(Operation.CreateIndex(0x607E, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6041, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6071, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6087, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6085, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6072, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x607F, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6073, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x6080, 0x00, index));
+                    indices.Add(Operation.CreateIndex(0x607E, 0x00, index));
                 }
-                var data = device.Info.CreateData(indics);
+                var data = device.Info.CreateData(indices);
                 data.Number = device.Number;
                 this.dataMap.Add(device.Number, data);
 
-                var load = new bool[device.Info.AxisCount];
-                Array.Clear(load, 0, load.Length);
-                this.isLoadedMap.Add(device.Number, load);
+                var axisLoaded = new bool[device.Info.AxisCount];
+                Array.Clear(axisLoaded, 0, axisLoaded.Length);
+                this.isLoadedMap.Add(device.Number, axisLoaded);
             }
             // These maps link a view model property to its object, for validation. The map is
             // cleared above first, because Add throws on a duplicate name.
@@ -483,13 +483,13 @@ namespace Evmenex.EtherCAT.Controller
             if(this.viewModelIndexMap.ContainsKey(e.PropertyName))
             {
                 var sd = this.dataMap[CurrentSlaveNumber];
-                var index = this.viewModelIndexMap[e.PropertyName];
-                uint i = Operation.CreateIndex(index.Item1, index.Item2, CurrentSlaveAxis);
+                var tuple = this.viewModelIndexMap[e.PropertyName];
+                uint index = Operation.CreateIndex(tuple.Item1, tuple.Item2, CurrentSlaveAxis);
                 
                 // This runs before the change is applied. A rejected value is cancelled and never
                 // reaches OnPropertyChanged. The mapped properties are strings, so NewValue is
                 // cast to string.
-                e.CancelChanged = !ControllerUtil.Validate(sd, (string)e.NewValue, i);
+                e.CancelChanged = !ControllerUtil.Validate(sd, (string)e.NewValue, index);
             }
         }
 

@@ -250,9 +250,9 @@ namespace Evmenex.EtherCAT.Controller
                 dataMap.Add(device.Number, sd);
                 // One flag per axis, all starting false. UpdateDevice indexes this array by axis,
                 // so an axis at or beyond AxisCount throws.
-                bool[] pvs = new bool[device.Info.AxisCount];
-                Array.Clear(pvs, 0, pvs.Length);
-                isLoadedMap.Add(device.Number, pvs);
+                bool[] axisLoaded = new bool[device.Info.AxisCount];
+                Array.Clear(axisLoaded, 0, axisLoaded.Length);
+                isLoadedMap.Add(device.Number, axisLoaded);
             }
             // MotorRunningDirection is not in this map, so OnPropertyValidating never checks it.
             viewModelIndexMap.Add("TargetSpeed", Tuple.Create<ushort, byte>(0x60FF, 0));
@@ -613,7 +613,7 @@ namespace Evmenex.EtherCAT.Controller
             switch (e.PropertyName)
             {
                 case "TargetSpeed":
-                    DownloadTargetTargetSpeed();
+                    DownloadTargetSpeed();
                     break;
                 case "Acceleration":
                     DownloadAndNotify(dataMap[CurrentSlaveNumber], CurrentSlaveAxis, 0x6083, 0, ViewModel.Acceleration);
@@ -651,7 +651,7 @@ namespace Evmenex.EtherCAT.Controller
         /// Only updates the PDO target velocity. No dictionary object is written and no other view
         /// is notified.
         /// </summary>
-        private void DownloadTargetTargetSpeed()
+        private void DownloadTargetSpeed()
         {
             int targetSpeed;
             if (int.TryParse(ViewModel.TargetSpeed, out targetSpeed))
