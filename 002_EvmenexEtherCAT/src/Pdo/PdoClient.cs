@@ -241,14 +241,14 @@ namespace Evmenex.EtherCAT.Pdo
 
                 device.ReadEx((ushort)(0x6060 + 0x800 * CurrentSlaveAxis), 0, value, out _);
                 // The byte is tested as 0 to 255, so a negative mode is checked as its unsigned
-                // value. Undefined modes fall back to 1.
+                // value. Undefined modes fall back to PP (1).
                 if (Enum.IsDefined(typeof(MotionSimulatorMode), (int)value[0]))
                 {
                     ModesOfOperTx = (sbyte)value[0];
                 }
                 else
                 {
-                    ModesOfOperTx = 1;
+                    ModesOfOperTx = (sbyte)MotionSimulatorMode.PP;
                 }
 
                 isLoadedMap[CurrentSlaveNumber][axis] = true;
@@ -393,7 +393,7 @@ namespace Evmenex.EtherCAT.Pdo
         {
             if (timerId == 0)
             {
-                timerId = Interop.Winmm.timeSetEvent(20, 0, timerCallBack, UIntPtr.Zero, 257u);//创建并启动定时器
+                timerId = Interop.Winmm.timeSetEvent(20, 0, timerCallBack, UIntPtr.Zero, (uint)(Interop.fuEvent.TIME_PERIODIC | Interop.fuEvent.TIME_KILL_SYNCHRONOUS));//创建并启动定时器
                 stopRefresh = false;
             }
         }

@@ -83,9 +83,9 @@ namespace Evmenex.EtherCAT.Pdo
                     break;
                 case 1:
                     {
-                        var su = state.GetStatusWord(axisIndex);
+                        var statusWord = state.GetStatusWord(axisIndex);
                         //9 Remote, 5 Quick Stop, 4 Voltage Enabled, 0 Ready to Switch On
-                        if ((su & 0x0231) == 0x0231)
+                        if ((statusWord & 0x0231) == 0x0231)
                         {
                             // 0x010F is bits 0 to 3 plus bit 8. Timeout is reset so step 2 gets
                             // its own window.
@@ -110,9 +110,9 @@ namespace Evmenex.EtherCAT.Pdo
                     break;
                 case 2:
                     {
-                        var su = state.GetStatusWord(axisIndex);
+                        var statusWord = state.GetStatusWord(axisIndex);
                         //9 Remote, 5 Quick Stop, 4 Voltage Enabled, 2 Operation Enabled, 1 Switched On, 0 Ready to Switch On
-                        if ((su & 0x237) == 0x237)
+                        if ((statusWord & 0x237) == 0x237)
                         {
                             Step = 3;
                         }
@@ -163,9 +163,9 @@ namespace Evmenex.EtherCAT.Pdo
                     break;
                 case 1:
                     {
-                        var su = state.GetStatusWord(axisIndex);
+                        var statusWord = state.GetStatusWord(axisIndex);
                         //9 Remote, 5 Quick Stop, 4 Voltage Enabled, 0 Ready to Switch On
-                        if ((su & 0x0237) == 0x0231)
+                        if ((statusWord & 0x0237) == 0x0231)
                         {
                             Step = 2;
                         }
@@ -215,9 +215,9 @@ namespace Evmenex.EtherCAT.Pdo
                     break;
                 case 1:
                     {
-                        var su = state.GetStatusWord(axisIndex);
+                        var statusWord = state.GetStatusWord(axisIndex);
                         //9 Remote, 6 Switch On Disabled
-                        if ((su & 0x240) == 0x240)
+                        if ((statusWord & 0x240) == 0x240)
                         {
                             Step = 2;
                         }
@@ -241,9 +241,9 @@ namespace Evmenex.EtherCAT.Pdo
                     break;
                 case 3:
                     {
-                        var su = state.GetStatusWord(axisIndex);
+                        var statusWord = state.GetStatusWord(axisIndex);
                         //9 Remote, 5 Quick Stop, 4 Voltage Enabled, 0 Ready to Switch On
-                        if ((su & 0x0231) == 0x0231)
+                        if ((statusWord & 0x0231) == 0x0231)
                         {
                             Step = 4;
                         }
@@ -430,10 +430,10 @@ namespace Evmenex.EtherCAT.Pdo
                 case 0:
                     {
                         var statusWord = state.GetStatusWord(axisIndex);
-                        // 23 is 0x17, meaning bits 0, 1, 2 and 4 set with bit 3 clear. In that
-                        // state 0x10F is sent again, so the enable command stays in the output
-                        // while the mode changes.
-                        if ((statusWord & 0x1F) == 23)
+                        // 0x17 means bits 0, 1, 2 and 4 set with bit 3 clear. In that state 0x10F
+                        // is sent again, so the enable command stays in the output while the mode
+                        // changes.
+                        if ((statusWord & 0x1F) == 0x17)
                         {
                             state.SetControlWord(axisIndex, 0x10F);
                         }
