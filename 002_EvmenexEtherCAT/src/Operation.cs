@@ -1381,7 +1381,7 @@ namespace Evmenex.EtherCAT
         {
             uint index = 0;
 
-            int subIndex;
+            int subCount;
 
             foreach (var s in slaves.Values)
             {
@@ -1393,9 +1393,9 @@ namespace Evmenex.EtherCAT
                     // Sub 0 holds the number of sub-entries, and its first byte is taken as n.
                     // Subs 1 to n are then zeroed, so the snapshot no longer carries the values
                     // stored for 1010h and 1011h.
-                    subIndex = v[0];
+                    subCount = v[0];
 
-                    for (var i = 1; i <= subIndex; i++)
+                    for (var i = 1; i <= subCount; i++)
                     {
                         index = CreateIndex(0x1010, (byte)i);
 
@@ -1412,9 +1412,9 @@ namespace Evmenex.EtherCAT
                 {
                     var v = s.DataDictionary[index];
 
-                    subIndex = v[0];
+                    subCount = v[0];
 
-                    for (var i = 1; i <= subIndex; i++)
+                    for (var i = 1; i <= subCount; i++)
                     {
                         index = CreateIndex(0x1011, (byte)i);
 
@@ -1717,11 +1717,11 @@ namespace Evmenex.EtherCAT
             SlaveInformationManager.Default.StrickMatch = false;
 
 
-            var v = Math.Max(s0.Count, s1.Count);
+            var count = Math.Max(s0.Count, s1.Count);
 
             // Slave positions start at 1. A position within a document's Count but missing from
             // its Data shows as an unknown device, and one beyond Count shows as absent.
-            for (var p = 1; p <= v; p++)
+            for (var p = 1; p <= count; p++)
             {
                 if (s0.Data.ContainsKey(p))
                 {
@@ -1889,7 +1889,7 @@ namespace Evmenex.EtherCAT
 
         public static void SaveParameterWithProgress(IEnumerable<EtherCATDevice> devices)
         {
-            List<EtherCATDevice> deviceCollection = new List<EtherCATDevice>();
+            List<EtherCATDevice> failedDevices = new List<EtherCATDevice>();
 
             // Nothing is saved unless every device is online. devices is enumerated several times
             // here, so it should be a stable collection.
@@ -1899,17 +1899,17 @@ namespace Evmenex.EtherCAT
                 return;
             }
 
-            foreach (var r in devices)
+            foreach (var device in devices)
             {
-                if (!r.SaveParameter())
+                if (!device.SaveParameter())
                 {
-                    deviceCollection.Add(r);
+                    failedDevices.Add(device);
                 }
             }
 
-            if (deviceCollection.Count > 0)
+            if (failedDevices.Count > 0)
             {
-                ShowError("Node Master Studio", string.Join("、", deviceCollection) + "保存失败!");
+                ShowError("Node Master Studio", string.Join("、", failedDevices) + "保存失败!");
             }
             else
             {
@@ -1993,7 +1993,7 @@ namespace Evmenex.EtherCAT
 
         public static bool IsSavedSuccessfully(IEnumerable<EtherCATDevice> devices, int timeout, System.Threading.CancellationToken token)
         {
-            var t = Environment.TickCount;
+            var start = Environment.TickCount;
 
             while (true)
             {
@@ -2004,7 +2004,7 @@ namespace Evmenex.EtherCAT
 
                 // Environment.TickCount is a signed millisecond count. The subtraction stays
                 // correct when the counter wraps, because int arithmetic here is unchecked.
-                if (Environment.TickCount - t > timeout)
+                if (Environment.TickCount - start > timeout)
                 {
                     return false;
                 }
