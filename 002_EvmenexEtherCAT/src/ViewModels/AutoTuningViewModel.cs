@@ -109,21 +109,21 @@ namespace Evmenex.EtherCAT.ViewModels
         {
             get
             {
-                bool ismodified = false;
+                bool isModified = false;
 
                 switch (_step)
                 {
                     case 2:
-                       ismodified = Operation.IsComplete;
+                       isModified = Operation.IsComplete;
                         break;
                     case 3:
-                        ismodified = !Result.IsComplete; 
+                        isModified = !Result.IsComplete; 
                         break;
                     default:
                         break;
                 }
 
-                return ismodified;
+                return isModified;
             }
         }
         /// <summary>

@@ -286,48 +286,48 @@ namespace Evmenex.EtherCAT.ViewModels
                 parent.EnableClick = false;
                 IsOperationEnable = false;
                 List<Task> tasks = new List<Task>();
-                List<FOESlaveViewModel> FoeSlaves = new List<FOESlaveViewModel>();
+                List<FOESlaveViewModel> foeSlaves = new List<FOESlaveViewModel>();
 
                 for (int i = 0; i < Slaves.Count; i++)
                 {
                     if (Slaves[i].IsSelected)
                     {
-                        FoeSlaves.Add(Slaves[i]);
+                        foeSlaves.Add(Slaves[i]);
                     }
                 }
                 // The limit comes from Settings.Default. Up to that many slaves are flashed at
                 // once. Beyond it they go in batches, and each batch waits for all its tasks
                 // before the next starts. With a limit of 4 and 10 selected slaves the batches are
                 // 4, 4 and 2.
-                if (FoeSlaves.Count <= Settings.Default.MaxFOEUpdate)
+                if (foeSlaves.Count <= Settings.Default.MaxFOEUpdate)
                 {
-                    foreach (var FoeSlave in FoeSlaves)
+                    foreach (var foeSlave in foeSlaves)
                     {
-                        if (CheckFirmware(FoeSlave, path))
+                        if (CheckFirmware(foeSlave, path))
                         {
-                            tasks.Add(Task.Run(() => UpdateSlave(FoeSlave, path)));
+                            tasks.Add(Task.Run(() => UpdateSlave(foeSlave, path)));
                         }
                         else
-                            FoeSlave.DownloadStatus = "固件不匹配";
+                            foeSlave.DownloadStatus = "固件不匹配";
                     }
                     Task.WhenAll(tasks).Wait();
                 }
                 else
                 {
-                    for (int i = 0; i < FoeSlaves.Count;)
+                    for (int i = 0; i < foeSlaves.Count;)
                     {
                         tasks.Clear();
-                        for (int j = 0; (j < Settings.Default.MaxFOEUpdate) & (i < FoeSlaves.Count); j++, i++)
+                        for (int j = 0; (j < Settings.Default.MaxFOEUpdate) & (i < foeSlaves.Count); j++, i++)
                         {
-                            FOESlaveViewModel FoeSlave = FoeSlaves[i];
+                            FOESlaveViewModel foeSlave = foeSlaves[i];
                             // A slave that fails the firmware check gets a status text and no
                             // task, but it still counts toward the batch size.
-                            if (CheckFirmware(FoeSlave, path))
+                            if (CheckFirmware(foeSlave, path))
                             {
-                                tasks.Add(Task.Run(() => UpdateSlave(FoeSlave, path)));
+                                tasks.Add(Task.Run(() => UpdateSlave(foeSlave, path)));
                             }
                             else
-                                FoeSlave.DownloadStatus = "固件不匹配";
+                                foeSlave.DownloadStatus = "固件不匹配";
                         }
                         Task.WhenAll(tasks).Wait();
                     }
@@ -363,24 +363,24 @@ namespace Evmenex.EtherCAT.ViewModels
                 return;
             }
             //获取FoeFrameLength
-            var FoeFrameLength = -1;
-            foreach (var Slave in Slaves)
+            var foeFrameLength = -1;
+            foreach (var slave in Slaves)
             {
-                if (Slave.IsSelected)
+                if (slave.IsSelected)
                 {
-                    FoeFrameLength = SlaveInformationManager.Default.GetInfo(Slave.PID, Slave.Version).FOEFrameLength;
+                    foeFrameLength = SlaveInformationManager.Default.GetInfo(slave.PID, slave.Version).FOEFrameLength;
                     break;
                 }
             }
             // The payload per packet is the FOE frame length of the first selected slave less 12
             // bytes, and that one value sets the packet total for every selected slave.
-            FoeFrameLength -= 12;
+            foeFrameLength -= 12;
             var fileInfo = new FileInfo(path);
             long remain;
             // The packet count is the file length divided by the payload, rounded up. With a frame
             // length of 512 the payload is 500, and a 1234-byte file gives 2 remainder 234, so 3
             // packets.
-            ushort quotient = (ushort)Math.DivRem(fileInfo.Length, FoeFrameLength, out remain);
+            ushort quotient = (ushort)Math.DivRem(fileInfo.Length, foeFrameLength, out remain);
             if (remain > 0)
                 quotient++;
             // Held as a double so that the division in Timer_Elapsed yields a fraction between 0
@@ -573,13 +573,13 @@ namespace Evmenex.EtherCAT.ViewModels
             // reaches SafeOperation and Operation through PreOperation. PreOperation reaches
             // Operation through SafeOperation. For example, Operation to Boot runs Init then Boot,
             // and Boot to Operation runs Init, PreOperation, SafeOperation, then Operation.
-            var temp = original;
+            var current = original;
             // Because next starts at Init, a state code matching none of the branches makes Init
             // the first step.
             SlaveStatus next = SlaveStatus.Init;
             do
             {
-                if (temp == SlaveStatus.Init)
+                if (current == SlaveStatus.Init)
                 {
                     switch (target)
                     {
@@ -596,7 +596,7 @@ namespace Evmenex.EtherCAT.ViewModels
                             break;
                     }
                 }
-                else if (temp == SlaveStatus.Boot)
+                else if (current == SlaveStatus.Boot)
                 {
                     switch (target)
                     {
@@ -613,7 +613,7 @@ namespace Evmenex.EtherCAT.ViewModels
                             break;
                     }
                 }
-                else if (temp == SlaveStatus.PreOperation)
+                else if (current == SlaveStatus.PreOperation)
                 {
                     switch (target)
                     {
@@ -632,7 +632,7 @@ namespace Evmenex.EtherCAT.ViewModels
                             break;
                     }
                 }
-                else if (temp == SlaveStatus.SafeOperation)
+                else if (current == SlaveStatus.SafeOperation)
                 {
                     switch (target)
                     {
@@ -653,7 +653,7 @@ namespace Evmenex.EtherCAT.ViewModels
                             break;
                     }
                 }
-                else if (temp == SlaveStatus.Operation)
+                else if (current == SlaveStatus.Operation)
                 {
                     switch (target)
                     {
@@ -676,13 +676,13 @@ namespace Evmenex.EtherCAT.ViewModels
                 }
                 // The walk stops at the first failed step, and later steps are not attempted.
                 if (ChangeSlaveStatus(vm, next))
-                    temp = next;
+                    current = next;
                 else
                 {
                     vm.DownloadStatus = "切换状态失败!";
                     return;
                 }
-            } while (temp != target);
+            } while (current != target);
             vm.DownloadStatus = "切换状态成功!";
         }
         private bool ChangeSlaveStatus(FOESlaveViewModel vm, SlaveStatus status)

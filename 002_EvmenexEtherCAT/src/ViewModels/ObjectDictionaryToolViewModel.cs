@@ -49,12 +49,12 @@ namespace Evmenex.EtherCAT.ViewModels
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// 奴隶集合视图模型
+        /// 从站集合视图模型
         /// </summary>
         public ObservableCollection<SlaveViewModel> SlavesVM { get; set; }
 
         /// <summary>
-        /// 选择的奴隶视图模型
+        /// 选择的从站视图模型
         /// </summary>
         public SlaveViewModel SelectedSlave { get; set; }
 
@@ -117,7 +117,6 @@ namespace Evmenex.EtherCAT.ViewModels
                 }
 
                 int id = this.SelectedSlave.Number;
-                string name = this.SelectedSlave.Name;
                 EtherCATDevice device = this.deviceManager.SelectDevice(id);
                 if (device == null)
                 {
@@ -205,7 +204,6 @@ namespace Evmenex.EtherCAT.ViewModels
                 }
 
                 int id = this.SelectedSlave.Number;
-                string name = this.SelectedSlave.Name;
                 EtherCATDevice device = this.deviceManager.SelectDevice(id);
 
                 if (device == null)

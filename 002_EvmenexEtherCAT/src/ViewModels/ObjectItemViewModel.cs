@@ -301,10 +301,10 @@ namespace Evmenex.EtherCAT.ViewModels
         public void RefreshValueString()
         {
             EditValueString = DefaultEditValueString;
-            var ptr = Operation.CreateIndex(Item.Index, Item.SubIndex);
-            if (Data.DataDictionary.ContainsKey(ptr))
+            var key = Operation.CreateIndex(Item.Index, Item.SubIndex);
+            if (Data.DataDictionary.ContainsKey(key))
             {
-                ValueString = Model.GetValueString(Item, Data.DataDictionary[ptr], Item.NumberStyle);
+                ValueString = Model.GetValueString(Item, Data.DataDictionary[key], Item.NumberStyle);
 
                 // Offline there is nothing to read, so the edit cell mirrors the stored value.
                 if (!Online)
@@ -336,7 +336,7 @@ namespace Evmenex.EtherCAT.ViewModels
             inEdit = true;
             // An empty edit value leaves the backup unset.
             if (!string.IsNullOrEmpty(EditValueString))
-                backup = string.Copy(EditValueString);
+                backup = EditValueString;
         }
 
         /// <summary>
@@ -383,14 +383,14 @@ namespace Evmenex.EtherCAT.ViewModels
                 // Values outside the entry's limits or its allowed values revert to the backup.
                 if (Model.ValidateValueString(Item, EditValueString, radix))
                 {
-                    var ptr = Operation.CreateIndex(Item.Index, Item.SubIndex);
+                    var key = Operation.CreateIndex(Item.Index, Item.SubIndex);
                     // With no stored value for this index, the typed text is kept as entered and
                     // IsModified is left unchanged.
-                    if (Data.DataDictionary.ContainsKey(ptr))
+                    if (Data.DataDictionary.ContainsKey(key))
                     {
                         // A row counts as modified only when the typed value differs from the
                         // stored one. Selection follows that, so only changed rows are marked.
-                        IsModified = !Model.CompareValueString(Item, EditValueString, Data.DataDictionary[ptr], radix);
+                        IsModified = !Model.CompareValueString(Item, EditValueString, Data.DataDictionary[key], radix);
                         IsSelected = IsModified;
                        
                         // Normalises the text to the entry's style. For example, "0x1f" becomes

@@ -173,7 +173,7 @@ namespace Evmenex.EtherCAT.ViewModels
 
         public bool ExistOfflineSelectedSlave()
         {
-            bool bHasSelected = false;
+            bool bHasOffline = false;
 
             foreach (var node in SlaveNavigation)
             {
@@ -181,13 +181,13 @@ namespace Evmenex.EtherCAT.ViewModels
                 {
                     if (!SlaveStatusManager.Default.IsSlaveOnline(node.Item.Number))
                     {
-                        bHasSelected = true;
+                        bHasOffline = true;
                         break;
                     }
                 }
             }
 
-            return bHasSelected;
+            return bHasOffline;
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace Evmenex.EtherCAT.ViewModels
         public bool CheckUploadSelectedItems()
         {
             bool bHasSelected = false;
-            bool bStatus = false;
+            bool bHasOffline = false;
             bool bHasValidSlave = false;
 
             foreach (var node in SlaveNavigation)
@@ -206,7 +206,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 {
                     if (!SlaveStatusManager.Default.IsSlaveOnline(node.Item.Number))
                     {
-                        bStatus = true;
+                        bHasOffline = true;
                         break;
                     }
 
@@ -218,7 +218,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 }
             }
 
-            if (bStatus)
+            if (bHasOffline)
             {
                 Operation.ShowWarning("EtherCAT调试软件", "从站连接异常，请检查从站连接。");
                 return false;
@@ -395,7 +395,7 @@ namespace Evmenex.EtherCAT.ViewModels
         public bool CheckDownloadSelectedItems()
         {
             bool bHasSelected = false;
-            bool bStatus = false;
+            bool bHasOffline = false;
             foreach (var entry in objectsDic)
             {
                 foreach (ObjectItemViewModel item in entry.Value)
@@ -404,13 +404,13 @@ namespace Evmenex.EtherCAT.ViewModels
                     {
                         if (!SlaveStatusManager.Default.IsSlaveOnline(entry.Key))
                         {
-                            bStatus = true;
+                            bHasOffline = true;
                         }
                         bHasSelected = true;
                     }
                 }
             }
-            if (bStatus)
+            if (bHasOffline)
             {
                 Operation.ShowWarning("EtherCAT调试软件", "从站连接异常。请检查从站连接，");
                 return false;
@@ -601,7 +601,7 @@ namespace Evmenex.EtherCAT.ViewModels
                 progressVM.Title = "上传参数";
                 ObjectStatusViewModel statusVM = new ObjectStatusViewModel();
                 statusVM.Title = "对象字典上传参数失败项";
-                Task _uploadTask = Task.Run(() =>
+                Task.Run(() =>
                 {
                     Upload(progressVM, statusVM, numbers);
                 });
@@ -1061,8 +1061,8 @@ namespace Evmenex.EtherCAT.ViewModels
         {
             if (e.FailedDevices.Count > 0)
             {
-                string msgname = string.Format("{0}恢复出厂设置失败!", string.Join(",", e.FailedDevices.Select(s=> SlaveInformationManager.Default.GetName(dataMap[s].ProductCode))));
-                Operation.ShowError("EtherCAT调试软件", msgname);
+                string message = string.Format("{0}恢复出厂设置失败!", string.Join(",", e.FailedDevices.Select(s=> SlaveInformationManager.Default.GetName(dataMap[s].ProductCode))));
+                Operation.ShowError("EtherCAT调试软件", message);
                 return;
             }
         }
