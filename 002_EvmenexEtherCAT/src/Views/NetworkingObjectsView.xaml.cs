@@ -308,7 +308,7 @@ namespace Evmenex.EtherCAT.Views
                 return;
             }
 
-            if(CheckFunctionLock(3))
+            if(CheckFunctionLock(MultiDeviceAutoTuningController.Id))
             {
                 return;
             }
@@ -342,10 +342,10 @@ namespace Evmenex.EtherCAT.Views
         /// </summary>
         private void OfflineDevice_Click(object sender, RoutedEventArgs e)
         {
-            OfflineObjectDictionaryView odvm = new OfflineObjectDictionaryView();
-            odvm.Owner = Application.Current.MainWindow;
-            odvm.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            odvm.ShowDialog();
+            OfflineObjectDictionaryView offlineView = new OfflineObjectDictionaryView();
+            offlineView.Owner = Application.Current.MainWindow;
+            offlineView.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            offlineView.ShowDialog();
         }
         #endregion
 
@@ -398,7 +398,7 @@ namespace Evmenex.EtherCAT.Views
                 {
                     // ToArray takes the selection as a snapshot before the background task reads
                     // it.
-                    var arg = vm.Devices.Where(dev => dev.IsSelected).Select(dev => dev.VM.Number).ToArray();
+                    var numbers = vm.Devices.Where(dev => dev.IsSelected).Select(dev => dev.VM.Number).ToArray();
 
                     OperationProgressViewModel progressVM = new OperationProgressViewModel();
                     progressVM.Title = "上传参数";
@@ -410,7 +410,7 @@ namespace Evmenex.EtherCAT.Views
                     // progress.
                     Task.Run(() =>
                      {
-                         viewModel.ObjectDictionaryVM.Upload(progressVM, statusVM, arg);
+                         viewModel.ObjectDictionaryVM.Upload(progressVM, statusVM, numbers);
                      });
 
                     Operation.OpeartionProgressDialog(progressVM);
@@ -454,11 +454,11 @@ namespace Evmenex.EtherCAT.Views
         private void ObjectDictionary_Copy_Click(object sender, RoutedEventArgs e)
         {
             viewModel.ObjectDictionaryVM.CopyVM.InitializeVM();
-            CopyView compareView = new CopyView(viewModel.ObjectDictionaryVM.CopyVM);
-            compareView.Owner = Application.Current.MainWindow;
-            compareView.WindowStyle = WindowStyle.ToolWindow;
-            compareView.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            compareView.ShowDialog();
+            CopyView copyView = new CopyView(viewModel.ObjectDictionaryVM.CopyVM);
+            copyView.Owner = Application.Current.MainWindow;
+            copyView.WindowStyle = WindowStyle.ToolWindow;
+            copyView.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            copyView.ShowDialog();
 
         }
 
@@ -485,9 +485,9 @@ namespace Evmenex.EtherCAT.Views
                 var count = vm.Devices.Count(t => t.IsSelected);
                 if (count > 0)
                 {
-                    var arg = vm.Devices.Where(dev => dev.IsSelected).Select(dev => dev.VM.Number);
+                    var numbers = vm.Devices.Where(dev => dev.IsSelected).Select(dev => dev.VM.Number);
 
-                    Operation.SaveParameterWithProgress(viewModel.DeviceManager.SelectDevices(arg));
+                    Operation.SaveParameterWithProgress(viewModel.DeviceManager.SelectDevices(numbers));
                 }
             }
 
@@ -517,9 +517,9 @@ namespace Evmenex.EtherCAT.Views
                 if (count > 0)
                 {
                     // Only selected slaves that are still online are restored.
-                    var arg = vm.Devices.Where(dev => dev.IsSelected && SlaveStatusManager.Default.IsSlaveOnline(dev.VM.Number)).Select(dev => dev.VM.Number);
+                    var numbers = vm.Devices.Where(dev => dev.IsSelected && SlaveStatusManager.Default.IsSlaveOnline(dev.VM.Number)).Select(dev => dev.VM.Number);
 
-                    viewModel.ObjectDictionaryVM.RestoreDriverAsync(viewModel.DeviceManager.SelectDevices(arg));
+                    viewModel.ObjectDictionaryVM.RestoreDriverAsync(viewModel.DeviceManager.SelectDevices(numbers));
                 }
             }
         }
@@ -618,9 +618,9 @@ namespace Evmenex.EtherCAT.Views
         {
             // When the ribbon stops taking input, every document but the firmware page "4" is
             // disabled with it.
-            var flag = (bool)e.NewValue;
+            var enabled = (bool)e.NewValue;
 
-            viewController.Enable(flag, "4");
+            viewController.Enable(enabled, "4");
         }
 
         private string GetFunctionName(int id)
@@ -629,7 +629,7 @@ namespace Evmenex.EtherCAT.Views
             {
                 case 2:
                     return "运动模拟";
-                case 3:
+                case MultiDeviceAutoTuningController.Id:
                     return "自整定";
                 case 4:
                     return "固件升级";
