@@ -334,15 +334,15 @@ namespace Evmenex.EtherCAT
 
         public static int SdoRead(int slaveNumber, ushort index, byte subIndex, byte[] buffer, out int length)
         {
-            var l = buffer.Length;
+            var size = buffer.Length;
 
             // On return, length holds the byte count the native call reported, not the buffer
             // size.
-            var w = ECATMST.ec_read_via_SDO(slaveNumber, index, subIndex, ref l, buffer);
+            var result = ECATMST.ec_read_via_SDO(slaveNumber, index, subIndex, ref size, buffer);
 
-            length = l;
+            length = size;
 
-            return w;
+            return result;
         }
 
         static readonly object sdoLock = new object();
@@ -353,15 +353,15 @@ namespace Evmenex.EtherCAT
             // call the native side without it.
             lock (sdoLock)
             {
-                var l = buffer.Length;
+                var size = buffer.Length;
 
                 Ret response;
                 var ex = false;
                 try
                 {
-                    // l goes in as the buffer capacity and comes back as the number of bytes
+                    // size goes in as the buffer capacity and comes back as the number of bytes
                     // actually read.
-                    response = ECATMST.ec_read_via_SDO_ex(slaveNumber, index, subIndex, ref l, buffer);
+                    response = ECATMST.ec_read_via_SDO_ex(slaveNumber, index, subIndex, ref size, buffer);
                 }
                 catch (AccessViolationException)
                 {
@@ -374,7 +374,7 @@ namespace Evmenex.EtherCAT
                     ex = true;
                 }
 
-                length = l;
+                length = size;
 
                 return new SdoResponse(response.wkc, response.abort_code, ex);
             }
@@ -739,14 +739,14 @@ namespace Evmenex.EtherCAT
                         group.Name = groupName.InnerText;
                     }
 
-                    var n = doc.DocumentElement.SelectSingleNode("/EtherCATInfo/Vendor/Id");
+                    var vendorIdNode = doc.DocumentElement.SelectSingleNode("/EtherCATInfo/Vendor/Id");
 
-                    if (n != null)
+                    if (vendorIdNode != null)
                     {
                         // Vendor Id is parsed as plain decimal here. A hex form such as "#x4321"
                         // fails to parse, leaves vid 0, and the file is skipped. 0x4321 must be
                         // written as 17185.
-                        uint.TryParse(n.InnerText, out var vid);
+                        uint.TryParse(vendorIdNode.InnerText, out var vid);
 
                         if (vid == ValidVID)
                         {
@@ -994,9 +994,9 @@ namespace Evmenex.EtherCAT
                                 // Only as many sub-items as both lists share are loaded. For
                                 // example, 5 DataType SubItems with 3 Info entries load subs 1 to
                                 // 3 by position.
-                                var p = Math.Min(subInfoNodeCollection.Count, subItemNodeCollection.Count);
+                                var subItemCount = Math.Min(subInfoNodeCollection.Count, subItemNodeCollection.Count);
 
-                                for (int i = 0; i < p; i++)
+                                for (int i = 0; i < subItemCount; i++)
                                 {
                                     var subItemNode = subItemNodeCollection[i];
 
