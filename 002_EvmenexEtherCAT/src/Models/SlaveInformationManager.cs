@@ -342,8 +342,8 @@ namespace Evmenex.EtherCAT.Models
                 }
             }
 
-            // minDistance is still int.MaxValue only when the product code has no stored version at
-            // all.
+            // minDistance is still int.MaxValue only when the product code has no stored version
+            // at all.
             if (minDistance == int.MaxValue)
             {
                 return null;

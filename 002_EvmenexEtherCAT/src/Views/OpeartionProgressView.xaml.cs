@@ -48,8 +48,8 @@ namespace Evmenex.EtherCAT.Views
 
         private void OnClosing(object sender, CancelEventArgs e)
         {
-            // Progress below CloseThreshold counts as unfinished. Closing then issues cancel when allowed,
-            // and the window still closes because e.Cancel is never set.
+            // Progress below CloseThreshold counts as unfinished. Closing then issues cancel when
+            // allowed, and the window still closes because e.Cancel is never set.
             if (viewModel.Progress < OperationProgressViewModel.CloseThreshold && viewModel.IsCancelEnable)
                 viewModel.CancelCommand.Execute(null);
         }
